@@ -1,0 +1,47 @@
+using Daldevel.RemoteDesktopManager.Managers;
+
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    /// <summary>
+    /// Stateless pass-through to DomainManager; every rule for parsing user names and domains lives
+    /// there.
+    /// </summary>
+    public class DomainService : IDomainService
+    {
+        public string ServiceName => "DomainService";
+
+        public bool ContainsDomain(string username)
+        {
+            return DomainManager.ContainsDomain(username);
+        }
+
+        public string EnsureDomain(string userName, string domain)
+        {
+            return DomainManager.EnsureDomain(userName, domain);
+        }
+
+        public string GetDomain(string userName)
+        {
+            return DomainManager.GetDomain(userName);
+        }
+
+        public string GetUserFullName(string domain, string username)
+        {
+            return DomainManager.GetUserFullName(domain, username);
+        }
+
+        /// <summary>
+        /// Both out values are exactly what DomainManager assigns, and its bool result is returned
+        /// unchanged.
+        /// </summary>
+        public bool SplitDomainAndUserName(string userName, out string splitUserName, out string splitDomain)
+        {
+            return DomainManager.SplitDomainAndUserName(userName, out splitUserName, out splitDomain);
+        }
+
+        public string TrimDomain(string userName)
+        {
+            return DomainManager.TrimDomain(userName);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Daldevel.NativeSessions
+{
+	/// <summary>
+	/// Takes the same long id type as OnNewCursor and OnFreeCursor.
+	/// </summary>
+	public delegate void OnSetCursor(long id);
+}

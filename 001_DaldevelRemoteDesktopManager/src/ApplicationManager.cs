@@ -463,7 +463,7 @@ namespace Daldevel.RemoteDesktopManager
 						KnownCertificatesMemory.Add(hostname, cert.Thumbprint);
 						return true;
                     case DialogResult.Yes:
-						OptionManager.Options.ApplicationKnownCertificates.Add(cert.Thumbprint);
+						OptionManager.OptionSensitive.ApplicationKnownCertificates.Add(cert.Thumbprint);
 						OptionManager.SaveOptionsSensitive();
 						return true;
 					case DialogResult.No:

@@ -7,17 +7,9 @@ using System.Windows.Forms;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.Business.Connectors;
-using Daldevel.RemoteDesktopManager.Business.Connectors.Exceptions;
-using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
-using Daldevel.RemoteDesktopManager.Cloud.Business.Connectors.Exceptions;
-using Daldevel.RemoteDesktopManager.Cloud.Business.Host.Connectors.Exceptions;
-using Daldevel.RemoteDesktopManager.Cloud.Business.Host.Connectors.Results;
 using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.RemoteDesktopManager.Business.Helpers;
-using Daldevel.RemoteDesktopManager.Cloud.Business;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Public;
 using Daldevel.Cryptography;
 using Daldevel.Utils;
 

@@ -364,7 +364,7 @@ namespace Daldevel.RemoteDesktopManager.Services
                 CredentialResolverConnectionType.ThycoticSecretServerCloud, SupportedAction.AddEdit
             },
             {
-                CredentialResolverConnectionType.Windows, (Kernel.SystemService.IsDevelopmentComputer ? SupportedAction.AddEdit : SupportedAction.None)
+                CredentialResolverConnectionType.Windows, (Managers.SystemManager.IsDevelopmentComputer ? SupportedAction.AddEdit : SupportedAction.None)
             },
 
             {

@@ -1,0 +1,32 @@
+using System;
+using System.Linq;
+using Daldevel.RemoteDesktopManager.Business;
+
+namespace Daldevel.RemoteDesktopManager.Managers
+{
+    public static class ConnectionTypeManager
+    {
+        private static ConnectionTypeDescriptor[] descriptors;
+
+        /// <summary>
+        /// One descriptor for each type of the family, built on first use.
+        /// </summary>
+        public static ConnectionTypeDescriptor[] Descriptors => descriptors ?? (descriptors = Enum.GetValues(typeof(ConnectionType)).Cast<ConnectionType>().Select(t => new ConnectionTypeDescriptor(t)).ToArray());
+
+        public static string GetTypeID(ConnectionType connectionType, string connectionSubType)
+        {
+            return ConnectionTypeDescriptor.BuildTypeID("", connectionType, connectionSubType);
+        }
+
+        public static ConnectionTypeDescriptor GetDescriptor(ConnectionType connectionType, string connectionSubType = null)
+        {
+            return Descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType) && (string.IsNullOrEmpty(connectionSubType) || d.SubType == connectionSubType))
+                ?? Descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType));
+        }
+
+        public static ConnectionTypeDescriptor GetDescriptor(ConnectionEngine engine, Connection connection)
+        {
+            return GetDescriptor(connection.ConnectionType, connection.ConnectionSubType);
+        }
+    }
+}

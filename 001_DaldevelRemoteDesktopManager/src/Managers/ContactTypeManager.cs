@@ -1,0 +1,27 @@
+using System;
+using System.Linq;
+using Daldevel.RemoteDesktopManager.Business;
+
+namespace Daldevel.RemoteDesktopManager.Managers
+{
+    public static class ContactTypeManager
+    {
+        private static ContactTypeDescriptor[] descriptors;
+
+        /// <summary>
+        /// One descriptor for each type of the family, built on first use.
+        /// </summary>
+        public static ContactTypeDescriptor[] Descriptors => descriptors ?? (descriptors = Enum.GetValues(typeof(ContactConnectionType)).Cast<ContactConnectionType>().Select(t => new ContactTypeDescriptor(t)).ToArray());
+
+        public static string GetTypeID(ContactConnectionType connectionType, string connectionSubType)
+        {
+            return ContactTypeDescriptor.BuildTypeID("Contact", connectionType, connectionSubType);
+        }
+
+        public static ContactTypeDescriptor GetDescriptor(ContactConnectionType connectionType, string connectionSubType = null)
+        {
+            return Descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType) && (string.IsNullOrEmpty(connectionSubType) || d.SubType == connectionSubType))
+                ?? Descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType));
+        }
+    }
+}

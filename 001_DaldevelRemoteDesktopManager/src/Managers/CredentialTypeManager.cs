@@ -1,0 +1,27 @@
+using System;
+using System.Linq;
+using Daldevel.RemoteDesktopManager.Business;
+
+namespace Daldevel.RemoteDesktopManager.Managers
+{
+    public static class CredentialTypeManager
+    {
+        private static CredentialResolverConnectionTypeDescriptor[] descriptors;
+
+        /// <summary>
+        /// One descriptor for each type of the family, built on first use.
+        /// </summary>
+        public static CredentialResolverConnectionTypeDescriptor[] Descriptors => descriptors ?? (descriptors = Enum.GetValues(typeof(CredentialResolverConnectionType)).Cast<CredentialResolverConnectionType>().Select(t => new CredentialResolverConnectionTypeDescriptor(t)).ToArray());
+
+        public static string GetTypeID(CredentialResolverConnectionType connectionType, string connectionSubType)
+        {
+            return CredentialResolverConnectionTypeDescriptor.BuildTypeID("Credential", connectionType, connectionSubType);
+        }
+
+        public static CredentialResolverConnectionTypeDescriptor GetDescriptor(CredentialResolverConnectionType connectionType, string connectionSubType = null)
+        {
+            return Descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType) && (string.IsNullOrEmpty(connectionSubType) || d.SubType == connectionSubType))
+                ?? Descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType));
+        }
+    }
+}

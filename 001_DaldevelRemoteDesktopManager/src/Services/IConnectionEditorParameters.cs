@@ -1,0 +1,8 @@
+
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IConnectionEditorParameters
+    {
+        Business.Connection Connection { get; set; }
+    }
+}

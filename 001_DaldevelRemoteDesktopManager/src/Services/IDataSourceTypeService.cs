@@ -1,0 +1,10 @@
+using Daldevel.RemoteDesktopManager.Business.DataSources;
+
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IDataSourceTypeService : IService
+    {
+        BaseConnectionDataSource[] DataSourceTypes { get; }
+        void RegisterDataSource(BaseConnectionDataSource dataSource);
+    }
+}

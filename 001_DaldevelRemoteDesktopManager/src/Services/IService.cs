@@ -1,0 +1,8 @@
+
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IService
+    {
+        string ServiceName { get; }
+    }
+}

@@ -12,29 +12,24 @@ using PasswordManagerAccess.OnePassword.Ui;
 
 namespace PasswordManagerAccess.OnePassword
 {
-    public enum Region
+    /// <summary>
+    /// A 1Password server region; the callers name it without importing this namespace, so
+    /// ToDomain is a member, not an extension.
+    /// </summary>
+    public sealed class Region
     {
-        Global,
-        Eu,
-        Ca,
-    }
+        public static readonly Region Global = new Region("my.1password.com");
+        public static readonly Region Eu = new Region("my.1password.eu");
+        public static readonly Region Ca = new Region("my.1password.ca");
 
-    public static class RegionExtensions
-    {
-        public static string ToDomain(this Region region)
+        readonly string domain;
+
+        Region(string domain)
         {
-            switch (region)
-            {
-                case Region.Global:
-                    return "my.1password.com";
-                case Region.Eu:
-                    return "my.1password.eu";
-                case Region.Ca:
-                    return "my.1password.ca";
-                default:
-                    throw new ArgumentOutOfRangeException(nameof(region));
-            }
+            this.domain = domain;
         }
+
+        public string ToDomain() => domain;
     }
 
     public class AppInfo

@@ -17,5 +17,16 @@ namespace Daldevel.RemoteDesktopManager.Business
         public bool DisableMyPrivilegedAccount { get; set; }
 
         public bool IgnoreApplicationCertificateErrors { get; set; }
+
+        /// <summary>
+        /// Forced onto the data source settings when not Default.
+        /// </summary>
+        public DefaultBoolean AutoLockOnClose { get; set; }
+
+        public bool DisableLocalTemplates { get; set; }
+
+        public bool DisableSharedTemplates { get; set; }
+
+        public bool DisableSaveDataSourcePassword { get; set; }
     }
 }

@@ -152,6 +152,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public WebDavConnection WebDav { get; set; } = new WebDavConnection();
 
+        public ConnectionEvents Events { get; set; } = new ConnectionEvents();
+
         [XmlIgnore]
         public string IDString => ID.ToString();
 

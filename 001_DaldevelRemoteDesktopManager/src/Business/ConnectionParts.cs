@@ -145,6 +145,20 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// The entry's own type: the first in ConnectionTypes.
         /// </summary>
         public DataEntryConnectionTypeInfo ConnectionTypeInfo => ConnectionTypes.FirstOrDefault();
+
+        public string Host { get; set; }
+
+        public int Port { get; set; }
+
+        public string Url { get; set; }
+
+        public string UserName { get; set; }
+
+        public string Domain { get; set; }
+
+        public string Password { get; set; }
+
+        public string ConnectionString { get; set; }
     }
 
     [Serializable]
@@ -275,5 +289,35 @@ namespace Daldevel.RemoteDesktopManager.Business
     [Serializable]
     public class WebDavConnection : PrivateKeySettings
     {
+    }
+
+    /// <summary>
+    /// What an entry runs on its events: before it connects, after it connects and when its
+    /// connection starts.
+    /// </summary>
+    [Serializable]
+    public class ConnectionEvents
+    {
+        public ConnectionEvent BeforeConnect { get; set; } = new ConnectionEvent();
+
+        public ConnectionEvent AfterConnect { get; set; } = new ConnectionEvent();
+
+        public ConnectionEvent ConnectionInit { get; set; } = new ConnectionEvent();
+    }
+
+    /// <summary>
+    /// One event: a message to show and a program to run with its arguments (all may hold the
+    /// entry's variables). When WaitForExit is set, a non-zero exit code fails the event.
+    /// </summary>
+    [Serializable]
+    public class ConnectionEvent
+    {
+        public string Message { get; set; }
+
+        public string Program { get; set; }
+
+        public string Arguments { get; set; }
+
+        public bool WaitForExit { get; set; }
     }
 }

@@ -22,6 +22,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public List<Connection> Templates { get; set; } = new List<Connection>();
 
+        public List<SearchItemParameters> SavedSearches { get; set; } = new List<SearchItemParameters>();
+
         [XmlIgnore]
         public Connection[] TemplateArray => Templates.ToArray();
 

@@ -11,6 +11,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public SerializableDictionary ApplicationKnownCertificatesWithHostname { get; set; } = new SerializableDictionary();
 
+        public SerializableDictionary CertificateHostPairs { get; set; } = new SerializableDictionary();
+
         public List<string> ZohoVaultSecureStorageList { get; set; } = new List<string>();
     }
 }

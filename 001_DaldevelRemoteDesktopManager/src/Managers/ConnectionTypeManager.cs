@@ -28,5 +28,19 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             return GetDescriptor(connection.ConnectionType, connection.ConnectionSubType);
         }
+
+        /// <summary>
+        /// The descriptor as the engine offers it: null when the type is excluded from the free
+        /// edition and the engine's data source is not an enterprise one.
+        /// </summary>
+        public static ConnectionTypeDescriptor ApplyEngine(ConnectionEngine engine, ConnectionTypeDescriptor descriptor)
+        {
+            if (descriptor == null || descriptor.IsExcludedFromFree && !DataSourceManager.IsEnterpriseDataSource(engine))
+            {
+                return null;
+            }
+
+            return descriptor;
+        }
     }
 }

@@ -234,7 +234,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             /// </summary>
             public PasswordManagerAccess.OnePassword.Ui.Passcode ProvideWebAuthnRememberMe()
             {
-                var result = UIManager.ShowYesNoCancelMessage(ImageResources.GetSvgLargeImage(SvgNames.OnePassword), MsgResources.AuthenticationWillContinueUsingWebAuthnDoYouWantToProceed, UIResources.mnuProceed, UIResources.lblProceedAndRememberThisDevice);
+                var result = UIService.ShowYesNoCancelMessage(UI.ImageResources.GetSvgLargeImage(UI.SvgNames.OnePassword), MsgResources.AuthenticationWillContinueUsingWebAuthnDoYouWantToProceed, UIResources.mnuProceed, UIResources.lblProceedAndRememberThisDevice);
 
                 return result switch
                 {

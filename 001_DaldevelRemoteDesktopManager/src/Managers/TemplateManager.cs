@@ -50,11 +50,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             EngineCurrencyManager.AssertNotNull(ref engine, true);
 
-            var selectTemplate = UIService.ShowSelectTemplate(engine, TemplateService.Templates(engine, false).ToArray(), true, false, true);
+            var selectTemplate = UIService.ShowSelectTemplate(engine, TemplateManager.Templates(engine, false).ToArray(), true, false, true);
 
             if (selectTemplate.Result == DialogResult.OK)
             {
-                return TemplateService.FindTemplate(engine, selectTemplate.TemplateId, false);
+                return TemplateManager.FindTemplate(engine, selectTemplate.TemplateId, false);
             }
 
             return null;
@@ -1368,7 +1368,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         // decides whether these files open.
                         try
                         {
-                            storedMyDefaultCredentialsContent = ImportExportHelper.Unprotect(myDefaultCredentialsContent, Cryptography.Utils.EncodeToBase64String(UnsafeAdvancedEncryptionManager.Masterkey))?.Data;
+                            storedMyDefaultCredentialsContent = ImportExportHelper.Unprotect(myDefaultCredentialsContent, Cryptography.Utils.EncodeToBase64String(UnsafeAdvancedEncryptionManager.Masterkey))?.Data ?? storedMyDefaultCredentialsContent;
                         }
                         catch (DaldevelCryptoException daldevelCryptoException)
                         {
@@ -1388,7 +1388,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     {
                         try
                         {
-                            storedMyPersonalPrivateKeyContent = ImportExportHelper.Unprotect(myPersonalPrivateKeyContent, Cryptography.Utils.EncodeToBase64String(UnsafeAdvancedEncryptionManager.Masterkey))?.Data;
+                            storedMyPersonalPrivateKeyContent = ImportExportHelper.Unprotect(myPersonalPrivateKeyContent, Cryptography.Utils.EncodeToBase64String(UnsafeAdvancedEncryptionManager.Masterkey))?.Data ?? storedMyPersonalPrivateKeyContent;
                         }
                         catch (DaldevelCryptoException daldevelCryptoException)
                         {
@@ -1408,7 +1408,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     {
                         try
                         {
-                            storedMyPrivilegedAccountContent = ImportExportHelper.Unprotect(myPrivilegedAccountContent, Cryptography.Utils.EncodeToBase64String(UnsafeAdvancedEncryptionManager.Masterkey))?.Data;
+                            storedMyPrivilegedAccountContent = ImportExportHelper.Unprotect(myPrivilegedAccountContent, Cryptography.Utils.EncodeToBase64String(UnsafeAdvancedEncryptionManager.Masterkey))?.Data ?? storedMyPrivilegedAccountContent;
                         }
                         catch (DaldevelCryptoException daldevelCryptoException)
                         {
@@ -2235,7 +2235,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             if (PolicyManager.Policy.DisableMyPrivilegedAccount)
             {
-                UIManager.ShowErrorMessage(MsgResources.ActionDisabledByPolicy);
+                UIService.ShowErrorMessage(MsgResources.ActionDisabledByPolicy);
                 return false;
             }
 

@@ -5,9 +5,14 @@ namespace Daldevel.RemoteDesktopManager.Properties
     /// </summary>
     public static class MsgResources
     {
+        public const string DataSourceXWasSavedByANewerVersion = "The data source {0} was saved by a newer version of the application and cannot be upgraded.";
+        public const string NoDataSourceIsOpen = "No data source is open.";
         public const string ActionDisabledByPolicy = "This action has been disabled by a policy.";
         public const string AuthenticationWillContinueUsingWebAuthnDoYouWantToProceed = "Authentication will continue using WebAuthn. Do you want to proceed?";
         public const string CertificateValidationHostnameNotFoundForTypeX = "Certificate validation: no host name found for {0}.";
+        public const string TheEntryXRunsProgramsOnItsEventsY = "The entry {0} runs programs on its events:{1}Open it only if you trust them.";
+        public const string TheEventXOfEntryYFailedZ = "The {0} event of the entry {1} failed: {2}";
+        public const string TheProgramExitedWithCodeX = "the program exited with code {0}.";
         public const string TheXIsMandatory = "The {0} is mandatory.";
         public const string TheXMustHaveAtLeastYCharacters = "The {0} must have at least {1} characters.";
         public const string TheXMustHaveBetweenYAndZCharacters = "The {0} must have between {1} and {2} characters.";

@@ -17,5 +17,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         public string UserInfoID { get; set; }
 
         public DataSourceSettings DataSourceSettings { get; set; } = new DataSourceSettings();
+
+        public DataSourceUserSettings UserSettings { get; set; } = new DataSourceUserSettings();
     }
 }

@@ -17,5 +17,10 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         public DefaultBoolean AutoLockOnClose { get; set; }
 
         public ConnectionLogUserType ConnectionLogUserType { get; set; }
+
+        /// <summary>
+        /// A message shown to the users when they open the data source; empty shows nothing.
+        /// </summary>
+        public string SystemMessage { get; set; }
     }
 }

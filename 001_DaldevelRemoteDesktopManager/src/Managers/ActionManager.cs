@@ -1,0 +1,12 @@
+using System;
+
+namespace Daldevel.RemoteDesktopManager.Managers
+{
+    public static class ActionManager
+    {
+        public static void RefreshTemplates()
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

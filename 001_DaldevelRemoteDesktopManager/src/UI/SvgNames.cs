@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.UI
+{
+    public enum SvgNames
+    {
+        OnePassword
+    }
+}

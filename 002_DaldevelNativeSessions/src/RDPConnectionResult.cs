@@ -1,0 +1,9 @@
+namespace Daldevel.NativeSessions
+{
+	/// <summary>
+	/// The outcome of IRDPSession.Connect.
+	/// </summary>
+	public class RDPConnectionResult
+	{
+	}
+}

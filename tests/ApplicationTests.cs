@@ -1,0 +1,214 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Security;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
+using Client.RPC;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Managers;
+using Xunit;
+
+namespace Daldevel.RemoteDesktopManager.Tests
+{
+    public class ApplicationTests
+    {
+        private const SslPolicyErrors ChainErrors = SslPolicyErrors.RemoteCertificateChainErrors;
+
+        /// <summary>
+        /// A self-signed certificate for the host, made by openssl (Mono has no
+        /// CertificateRequest).
+        /// </summary>
+        private static X509Certificate2 MakeCertificate(string host)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "daldevel-tests", Guid.NewGuid().ToString("N"))).FullName;
+            var file = Path.Combine(folder, "cert.der");
+            var start = new ProcessStartInfo("openssl", $"req -x509 -newkey rsa:2048 -nodes -keyout {folder}/key.pem -subj /CN={host} -addext subjectAltName=DNS:{host} -days 2 -outform DER -out {file}") { UseShellExecute = false, RedirectStandardError = true };
+            using (var process = Process.Start(start))
+            {
+                process.StandardError.ReadToEnd();
+                process.WaitForExit();
+            }
+            return new X509Certificate2(File.ReadAllBytes(file));
+        }
+
+        private static X509Chain NoRevocationChain()
+        {
+            var chain = new X509Chain();
+            chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            return chain;
+        }
+
+        private static T Private<T>(string name)
+        {
+            return (T)typeof(ApplicationManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
+
+        [Fact]
+        public void StatusTextsShowVersionMemoryAndRunningTime()
+        {
+            TestEnvironment.Reset();
+
+            Assert.Equal(typeof(ApplicationManager).Assembly.GetName().Version.ToString(), ApplicationManager.Version);
+            Assert.Matches(@"^Running since \d\d:\d\d:\d\d$", ApplicationManager.RunningSinceText);
+            Assert.Matches(@"^[1-9]\d* MB$", ApplicationManager.MemoryUsageText);
+            Assert.NotEqual(ApplicationManager.Is32Bit, ApplicationManager.Is64Bit);
+        }
+
+        [Fact]
+        public void InstallationIdIsKeptWhileItsHashMatchesAndReplacedOtherwise()
+        {
+            var field = typeof(ApplicationManager).GetField("applicationInstallUniqueID", BindingFlags.NonPublic | BindingFlags.Static);
+            string Hash(string id)
+            {
+                using (var sha = SHA512.Create())
+                {
+                    return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(id + Environment.MachineName)).Select(b => b.ToString("X2")));
+                }
+            }
+
+            TestEnvironment.Reset();
+            OptionManager.OptionExtension.InstallationID = "kept-id";
+            OptionManager.OptionExtension.InstallationIDHash = Hash("kept-id");
+            field.SetValue(null, "");
+            Assert.Equal("kept-id", ApplicationManager.ApplicationInstallUniqueID);
+
+            TestEnvironment.Reset();
+            OptionManager.OptionExtension.InstallationID = "copied-id";
+            OptionManager.OptionExtension.InstallationIDHash = Hash("copied-id-from-another-machine");
+            field.SetValue(null, "");
+            var id = ApplicationManager.ApplicationInstallUniqueID;
+            Assert.True(Guid.TryParse(id, out _));
+            OptionManager.Reload();
+            Assert.Equal(id, OptionManager.OptionExtension.InstallationID);
+            Assert.Equal(Hash(id), OptionManager.OptionExtension.InstallationIDHash);
+        }
+
+        [Fact]
+        public void ValidateCertificateIgnoresErrorsByOptionOrPolicyAndQueuesUnknownOnes()
+        {
+            TestEnvironment.Reset();
+            var cert = MakeCertificate("unknown.test");
+
+            Assert.True(ApplicationManager.ValidateCertificate("unknown.test", cert, NoRevocationChain(), SslPolicyErrors.None));
+            OptionManager.Options.IgnoreApplicationCertificateErrors = true;
+            Assert.True(ApplicationManager.ValidateCertificate("unknown.test", cert, NoRevocationChain(), ChainErrors));
+            OptionManager.Options.IgnoreApplicationCertificateErrors = false;
+            PolicyManager.Policy.IgnoreApplicationCertificateErrors = true;
+            Assert.True(ApplicationManager.ValidateCertificate("unknown.test", cert, NoRevocationChain(), ChainErrors));
+            PolicyManager.Policy.IgnoreApplicationCertificateErrors = false;
+
+            Assert.False(ApplicationManager.ValidateCertificate("https://unknown.test:8443/path", cert, NoRevocationChain(), ChainErrors));
+            var pending = Private<System.Collections.IDictionary>("PendingCertificatePrompts");
+            Assert.Equal("unknown.test", ((Tuple<X509Certificate2, X509Chain, string>)pending[cert.Thumbprint]).Item3);
+        }
+
+        [Fact]
+        public void ValidateCertificateAcceptsAChainThatBuildsAndAThumbprintBoundToItsFirstHost()
+        {
+            TestEnvironment.Reset();
+            OptionManager.Options.CheckForServerCertificateRevocation = false;
+            using (var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine))
+            {
+                store.Open(OpenFlags.ReadOnly);
+                var root = store.Certificates.OfType<X509Certificate2>().First(c => c.NotBefore < DateTime.Now && c.NotAfter > DateTime.Now.AddDays(1));
+                Assert.True(ApplicationManager.ValidateCertificate("root.test", root, new X509Chain(), ChainErrors));
+                Assert.False(ApplicationManager.ValidateCertificate("root.test", root, new X509Chain(), SslPolicyErrors.RemoteCertificateNameMismatch));
+            }
+
+            var cert = MakeCertificate("first.test");
+            OptionManager.OptionSensitive.ApplicationKnownCertificates.Add(cert.Thumbprint);
+            Assert.True(ApplicationManager.ValidateCertificate("first.test", cert, NoRevocationChain(), ChainErrors));
+            Assert.True(ApplicationManager.ValidateCertificate("first.test", cert, NoRevocationChain(), ChainErrors));
+            Assert.False(ApplicationManager.ValidateCertificate("second.test", cert, NoRevocationChain(), ChainErrors));
+        }
+
+        [Fact]
+        public void DiagnoseCertificateReportsASelfSignedCertificate()
+        {
+            TestEnvironment.Reset();
+            var cert = MakeCertificate("diagnose.test");
+            Assert.Equal(string.Empty, ApplicationManager.DiagnoseCertificate(new X509Certificate2Collection(), new X509Chain()));
+
+            PolicyManager.Policy.CheckForServerCertificateRevocation = 2;
+            var chain = new X509Chain();
+            var report = ApplicationManager.DiagnoseCertificate(new X509Certificate2Collection(cert), chain);
+
+            Assert.Contains("ISSUED TO : diagnose.test", report);
+            Assert.Contains("THUMBPRINT : " + cert.Thumbprint, report);
+            Assert.Contains("REVOCATION MODE : NoCheck", report);
+            Assert.Contains("CERTIFICATE VALID : False", report);
+            Assert.Contains("[LEAF] - Not Valid - CN=diagnose.test", report);
+            Assert.Contains("=================DIAGNOSE END FOR diagnose.test", report);
+
+            OptionManager.Options.CheckForServerCertificateRevocation = false;
+            PolicyManager.Policy.CheckForServerCertificateRevocation = 1;
+            ApplicationManager.DiagnoseCertificate(new X509Certificate2Collection(cert), chain);
+            Assert.Equal(X509RevocationMode.Online, chain.ChainPolicy.RevocationMode);
+        }
+
+        [Fact]
+        public void ValidateCertificateCallbackAcceptsAStoredHostPair()
+        {
+            TestEnvironment.Reset();
+            var cert = MakeCertificate("pair.test");
+            CertificateManager.AddHostCertificatePair("pair.test", cert);
+            OptionManager.Reload();
+
+            Assert.True(ApplicationManager.ValidateCertificateCallback(null, new Uri("https://pair.test/"), cert, NoRevocationChain(), ChainErrors));
+        }
+
+        [Fact]
+        public void OpenOtherInstanceHandsTheArgumentsToTheListeningInstance()
+        {
+            TestEnvironment.Reset();
+            Assert.False(ApplicationManager.OpenOtherInstance(new[] { "nobody listens" }));
+
+            string[] received = null;
+            var done = new ManualResetEventSlim();
+            RDMCommunicator.Listen(args =>
+            {
+                received = args;
+                done.Set();
+            });
+            try
+            {
+                Assert.True(ApplicationManager.OpenOtherInstance(new[] { "/open a b", "é" }));
+                Assert.True(done.Wait(5000));
+                Assert.Equal(new[] { "/open a b", "é" }, received);
+            }
+            finally
+            {
+                RDMCommunicator.StopListening();
+            }
+        }
+
+        [Fact]
+        public void ExitEndsTheMainLoop()
+        {
+            TestEnvironment.Reset();
+            Gtk.Application.Init();
+            var timedOut = false;
+            var guard = GLib.Timeout.Add(5000, () =>
+            {
+                timedOut = true;
+                Gtk.Application.Quit();
+                return false;
+            });
+            GLib.Timeout.Add(10, () =>
+            {
+                ApplicationManager.Exit();
+                return false;
+            });
+
+            Gtk.Application.Run();
+
+            GLib.Source.Remove(guard);
+            Assert.False(timedOut);
+        }
+    }
+}

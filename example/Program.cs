@@ -13,6 +13,13 @@ namespace Daldevel.RemoteDesktopManager.Example
         {
             Gtk.Application.Init();
 
+            // An instance that already listens takes the arguments, and this one ends.
+            if (ApplicationManager.OpenOtherInstance(args))
+            {
+                Console.WriteLine("The running instance took the arguments.");
+                return 0;
+            }
+
             ServiceContainer.Register<IAddOnService>(new AddOnService());
             ServiceContainer.Register<IAdvancedSearchService>(new AdvancedSearchService());
             ServiceContainer.Register<ICyberArkAimService>(new CyberArkAimService());
@@ -29,6 +36,18 @@ namespace Daldevel.RemoteDesktopManager.Example
             var dataSource = ServiceContainer.Resolve<IDataSourceService>().GetDefaultDataSource();
             Managers.DataSourceManager.OpenDataSource(dataSource);
             Console.WriteLine($"Data source: {dataSource.Name}");
+
+            // Takes the arguments of later instances while the main loop runs, until Ctrl+C.
+            Client.RPC.RDMCommunicator.Listen(received => Console.WriteLine($"Another instance handed: {string.Join(", ", received)}"));
+            Console.CancelKeyPress += (sender, e) =>
+            {
+                e.Cancel = true;
+                ApplicationManager.Exit();
+            };
+            Console.WriteLine("Listening for other instances; Ctrl+C ends.");
+            Gtk.Application.Run();
+            Client.RPC.RDMCommunicator.StopListening();
+            ApplicationManager.Dispose();
 
             return 0;
         }

@@ -10,6 +10,7 @@ using System.Text;
 using System.Threading;
 using Client.RPC;
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
 using Xunit;
 
@@ -46,6 +47,19 @@ namespace Daldevel.RemoteDesktopManager.Tests
         private static T Private<T>(string name)
         {
             return (T)typeof(ApplicationManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
+
+        /// <summary>
+        /// Answers the next dialog that shows with the response.
+        /// </summary>
+        private static void Answer(Gtk.ResponseType response)
+        {
+            GLib.Timeout.Add(20, () =>
+            {
+                var dialog = Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().FirstOrDefault(d => d.Visible);
+                dialog?.Respond(response);
+                return dialog == null;
+            });
         }
 
         [Fact]
@@ -128,6 +142,31 @@ namespace Daldevel.RemoteDesktopManager.Tests
         }
 
         [Fact]
+        public void ShowCertificatePromptTrustsForTheSessionAlwaysOrRefusesForTenSeconds()
+        {
+            TestEnvironment.Reset();
+            var session = MakeCertificate("session.test");
+            var always = MakeCertificate("always.test");
+            var refused = MakeCertificate("refused.test");
+
+            Answer(Gtk.ResponseType.Ok);
+            Assert.True(ApplicationManager.ShowCertificatePrompt("session.test", session, NoRevocationChain(), null));
+            Assert.True(ApplicationManager.ValidateCertificate("session.test", session, NoRevocationChain(), ChainErrors));
+
+            Answer(Gtk.ResponseType.Yes);
+            Assert.True(ApplicationManager.ShowCertificatePrompt(null, always, NoRevocationChain(), "always.test"));
+            OptionManager.Reload();
+            Assert.True(ApplicationManager.ValidateCertificate("always.test", always, NoRevocationChain(), ChainErrors));
+
+            Answer(Gtk.ResponseType.No);
+            Assert.False(ApplicationManager.ShowCertificatePrompt(null, refused, NoRevocationChain(), "refused.test"));
+            OptionManager.OptionSensitive.ApplicationKnownCertificatesWithHostname["refused.test"] = refused.Thumbprint;
+            Assert.False(ApplicationManager.ValidateCertificate("refused.test", refused, NoRevocationChain(), ChainErrors));
+            typeof(ApplicationManager).GetField("abortedCertificatesTimestamp", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.Now.AddSeconds(-11));
+            Assert.True(ApplicationManager.ValidateCertificate("refused.test", refused, NoRevocationChain(), ChainErrors));
+        }
+
+        [Fact]
         public void DiagnoseCertificateReportsASelfSignedCertificate()
         {
             TestEnvironment.Reset();
@@ -160,6 +199,38 @@ namespace Daldevel.RemoteDesktopManager.Tests
             OptionManager.Reload();
 
             Assert.True(ApplicationManager.ValidateCertificateCallback(null, new Uri("https://pair.test/"), cert, NoRevocationChain(), ChainErrors));
+        }
+
+        [Fact]
+        public void DisposeEmptiesTheTempFolderButSparkleAnnouncesTheClosingAndLogsOff()
+        {
+            TestEnvironment.Reset();
+            var temp = FileManager.TempDirectory;
+            var sparkle = Directory.CreateDirectory(Path.Combine(temp, "org.sparkle-project.Sparkle")).FullName;
+            File.WriteAllText(Path.Combine(sparkle, "update.xml"), "");
+            File.WriteAllText(Path.Combine(temp, "old.tmp"), "");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(temp, "session")).FullName, "file"), "");
+            DataSourceManager.OpenDataSource(DataSourceManager.GetDefaultDataSource());
+            var first = ConnectionManager.DataSource;
+            var second = new LocalDataSource { FileName = "Second.xml" };
+            DataSourceManager.OpenDataSource(second);
+            object closing = null;
+            EventHandler onClosing = (sender, e) => closing = sender;
+            ApplicationManager.ApplicationClosing += onClosing;
+            try
+            {
+                ApplicationManager.Dispose();
+            }
+            finally
+            {
+                ApplicationManager.ApplicationClosing -= onClosing;
+                EngineCurrencyManager.DataSourceEngine = null;
+            }
+
+            Assert.Equal(new[] { sparkle }, Directory.GetFileSystemEntries(temp));
+            Assert.True(File.Exists(Path.Combine(sparkle, "update.xml")));
+            Assert.Same(second, closing);
+            Assert.False(first.IsLogged || second.IsLogged);
         }
 
         [Fact]

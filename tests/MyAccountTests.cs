@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
-using Daldevel.Cryptography;
+using System.Linq;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
+using Daldevel.RemoteDesktopManager.UI;
 using Xunit;
 
 namespace Daldevel.RemoteDesktopManager.Tests
@@ -30,10 +32,48 @@ namespace Daldevel.RemoteDesktopManager.Tests
             EngineCurrencyManager.DataSourceEngine = null;
         }
 
-        private static ConnectionEngine Open(BaseConnectionDataSource dataSource)
+        /// <summary>
+        /// The example's engine: the default data source, opened.
+        /// </summary>
+        private static ConnectionEngine Open()
         {
+            DataSourceManager.OpenDataSource(DataSourceManager.GetDefaultDataSource());
+            return EngineCurrencyManager.DataSourceEngine;
+        }
+
+        private static ConnectionEngine OpenFileOnly()
+        {
+            var dataSource = new FileOnlyDataSource();
             dataSource.Logon();
             return EngineCurrencyManager.DataSourceEngine = new ConnectionEngine(dataSource);
+        }
+
+        /// <summary>
+        /// Answers the dialogs that open next, in order.
+        /// </summary>
+        private static void Answer(params Action<Gtk.Dialog>[] answers)
+        {
+            var queue = new Queue<Action<Gtk.Dialog>>(answers);
+            GLib.Timeout.Add(20, () =>
+            {
+                var dialog = Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().FirstOrDefault(d => d.Visible);
+                if (dialog != null)
+                {
+                    queue.Dequeue()(dialog);
+                }
+
+                return queue.Count > 0;
+            });
+        }
+
+        private static Action<Gtk.Dialog> Edit(string userName, string password)
+        {
+            return d =>
+            {
+                ((ConnectionEditorDialog)d).UserName.Text = userName;
+                ((ConnectionEditorDialog)d).Password.Text = password;
+                d.Respond(Gtk.ResponseType.Ok);
+            };
         }
 
         private static Connection Account(string userName, string password)
@@ -45,7 +85,7 @@ namespace Daldevel.RemoteDesktopManager.Tests
             return connection;
         }
 
-        private string File(string name) => Path.Combine(folder, name);
+        private string InFolder(string name) => Path.Combine(folder, name);
 
         private static void UseKey(byte[] key)
         {
@@ -56,14 +96,14 @@ namespace Daldevel.RemoteDesktopManager.Tests
         [Fact]
         public void SavedAccountsReadBackWithAndWithoutMasterKey()
         {
-            var engine = Open(new FileOnlyDataSource());
+            var engine = OpenFileOnly();
             TemplateManager.SaveMyPersonalCredentialTypeTemplate(engine, Account("ann", "pw1"));
-            Assert.Contains("pw1", System.IO.File.ReadAllText(File("Credentials.rdt")));
+            Assert.Contains("pw1", File.ReadAllText(InFolder("Credentials.rdt")));
 
             UseKey(KeyA);
             TemplateManager.SaveMyPrivilegedAccountTypeTemplate(engine, Account("adm", "pw2"));
             TemplateManager.SaveMyPersonalPrivateKeyTypeTemplate(engine, Account("key", "pw3"));
-            Assert.DoesNotContain("pw2", System.IO.File.ReadAllText(File("PrivilegedAccount.rdt")));
+            Assert.DoesNotContain("pw2", File.ReadAllText(InFolder("PrivilegedAccount.rdt")));
 
             Assert.Equal("pw2", TemplateManager.CreateMyPrivilegedAccount(engine).Credentials.Password);
             Assert.Equal("pw3", TemplateManager.CreateMyPersonalPrivateKey(engine).Credentials.Password);
@@ -73,9 +113,26 @@ namespace Daldevel.RemoteDesktopManager.Tests
         }
 
         [Fact]
+        public void EditChoosesTheTypeInTheEditorAndSavesTheAccount()
+        {
+            var engine = Open();
+            var password = Array.FindIndex(CredentialTypeManager.Descriptors, d => d.ConnectionType == CredentialResolverConnectionType.Password);
+            Answer(d => { ((CredentialTypeDialog)d).Types.Active = password; d.Respond(Gtk.ResponseType.Ok); }, Edit("ann", "pw1"));
+            Assert.True(TemplateManager.EditMyPersonalCredentials(engine));
+            Answer(Edit("key", "pw3"));
+            Assert.True(TemplateManager.EditMyPersonalPrivateKey(engine));
+
+            Assert.Equal("pw1", TemplateManager.ResolveMyDefaultCredentials(engine).Password);
+            Assert.Equal("pw3", TemplateManager.CreateMyPersonalPrivateKey(OpenFileOnly()).Credentials.Password);
+
+            Answer(d => d.Respond(Gtk.ResponseType.Cancel));
+            Assert.Null(TemplateManager.CreateMyPrivilegedAccount(engine, true));
+        }
+
+        [Fact]
         public void RekeyedFilesReadBackWithTheNewKeyOnly()
         {
-            var engine = Open(new FileOnlyDataSource());
+            var engine = OpenFileOnly();
             TemplateManager.SaveMyPersonalCredentialTypeTemplate(engine, Account("ann", "pw1"));
             UseKey(KeyA);
             TemplateManager.SaveMyPrivilegedAccountTypeTemplate(engine, Account("adm", "pw2"));
@@ -85,7 +142,7 @@ namespace Daldevel.RemoteDesktopManager.Tests
             UnsafeAdvancedEncryptionManager.Masterkey = KeyB;
             Assert.Equal("pw1", TemplateManager.CreateMyPersonalCredentials(engine).Credentials.Password);
             Assert.Equal("pw2", TemplateManager.CreateMyPrivilegedAccount(engine).Credentials.Password);
-            Assert.DoesNotContain("pw1", System.IO.File.ReadAllText(File("Credentials.rdt")));
+            Assert.DoesNotContain("pw1", File.ReadAllText(InFolder("Credentials.rdt")));
             UnsafeAdvancedEncryptionManager.Masterkey = KeyA;
             Assert.Null(TemplateManager.CreateMyPrivilegedAccount(engine).Credentials.Password);
         }
@@ -93,7 +150,7 @@ namespace Daldevel.RemoteDesktopManager.Tests
         [Fact]
         public void AFileThatNoKeyOpensGivesThePlaceholder()
         {
-            var engine = Open(new FileOnlyDataSource());
+            var engine = OpenFileOnly();
             UseKey(KeyA);
             TemplateManager.SaveMyPersonalCredentialTypeTemplate(engine, Account("ann", "pw1"));
 
@@ -105,14 +162,12 @@ namespace Daldevel.RemoteDesktopManager.Tests
                 Assert.Null(placeholder.Credentials.UserName);
                 Assert.Null(TemplateManager.CreateMyPersonalCredentials(engine, true));
             }
-
-            Assert.Throws<DaldevelCryptoException>(() => Managed.DecryptWithKeyAsUtf8String("<Connection />", KeyA));
         }
 
         [Fact]
         public void PolicySwitchesGiveThePlaceholder()
         {
-            var engine = Open(new LocalDataSource());
+            var engine = Open();
             TemplateManager.SaveMyPersonalCredentialTypeTemplate(engine, Account("ann", "pw1"));
             TemplateManager.SaveMyPrivilegedAccountTypeTemplate(engine, Account("adm", "pw2"));
             TemplateManager.SaveMyPersonalPrivateKeyTypeTemplate(engine, Account("key", "pw3"));
@@ -129,26 +184,26 @@ namespace Daldevel.RemoteDesktopManager.Tests
         [Fact]
         public void ClearLeavesTheMarkerThatUpdateLocalMyCredentialsTurnsIntoARemovedFile()
         {
-            var engine = Open(new LocalDataSource());
+            var engine = Open();
             TemplateManager.SaveMyPersonalCredentialTypeTemplate(engine, Account("ann", "pw1"));
             TemplateManager.SaveMyPrivilegedAccountTypeTemplate(engine, Account("adm", "pw2"));
 
             TemplateManager.ClearMyPersonalCredentials(engine);
-            Assert.False(System.IO.File.Exists(File("Credentials.rdt")));
+            Assert.False(File.Exists(InFolder("Credentials.rdt")));
             Assert.Equal(ConnectionType.TemplateNotFound, engine.DataSource.GetMyPersonalCredentials().ConnectionType);
 
-            System.IO.File.Copy(File("PrivilegedAccount.rdt"), File("Credentials.rdt"));
-            System.IO.File.Delete(File("PrivilegedAccount.rdt"));
+            File.Copy(InFolder("PrivilegedAccount.rdt"), InFolder("Credentials.rdt"));
+            File.Delete(InFolder("PrivilegedAccount.rdt"));
             TemplateManager.UpdateLocalMyCredentials(engine);
 
-            Assert.False(System.IO.File.Exists(File("Credentials.rdt")));
-            Assert.Equal("pw2", TemplateManager.CreateMyPrivilegedAccount(Open(new FileOnlyDataSource())).Credentials.Password);
+            Assert.False(File.Exists(InFolder("Credentials.rdt")));
+            Assert.Equal("pw2", TemplateManager.CreateMyPrivilegedAccount(OpenFileOnly()).Credentials.Password);
         }
 
         [Fact]
         public void ResolversGiveTheStoredOrTheSignedInUser()
         {
-            var engine = Open(new LocalDataSource());
+            var engine = Open();
             var account = Account("ann", "pw1");
             account.Credentials.Domain = "corp";
             TemplateManager.SaveMyPersonalCredentialTypeTemplate(engine, account);

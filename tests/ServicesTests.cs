@@ -23,7 +23,7 @@ namespace Daldevel.RemoteDesktopManager.Tests
         private static ConnectionEngine OpenEngine(params Connection[] connections)
         {
             var dataSource = new DataSourceService().GetDefaultDataSource();
-            DataSourceManager.OpenDataSource(dataSource);
+            Assert.True(DataSourceManager.OpenDataSource(dataSource));
             foreach (var connection in connections)
             {
                 dataSource.SaveConnection(connection);

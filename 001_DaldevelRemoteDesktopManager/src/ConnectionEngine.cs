@@ -42,7 +42,18 @@ namespace Daldevel.RemoteDesktopManager
 
         public bool HasTemplates => Templates.Length > 0;
 
-        public Connection[] Templates => DataSource.GetTemplates();
+        /// <summary>
+        /// The shared templates as last loaded from the data source. The engine's own saves and
+        /// deletes load them again on next use; RefreshTemplates reloads them at once.
+        /// </summary>
+        public Connection[] Templates => templates ?? (templates = DataSource.GetTemplates());
+
+        private Connection[] templates;
+
+        public void RefreshTemplates()
+        {
+            templates = DataSource.GetTemplates();
+        }
 
         public bool IsCurrentSharedVault()
         {
@@ -62,11 +73,13 @@ namespace Daldevel.RemoteDesktopManager
             connection.SharedTemplate = true;
             connection.LocalTemplate = false;
             DataSource.SaveTemplate(connection);
+            templates = null;
         }
 
         public void DeleteTemplate(Connection connection)
         {
             DataSource.DeleteTemplate(connection);
+            templates = null;
         }
 
         public void LegacyAddTemplate(Connection connection)

@@ -1,12 +1,14 @@
-using System;
-
 namespace Daldevel.RemoteDesktopManager.Managers
 {
     public static class ActionManager
     {
+        /// <summary>
+        /// Reloads the current engine's shared templates from its data source, so the lists show
+        /// changes made elsewhere. Nothing happens when no data source is open.
+        /// </summary>
         public static void RefreshTemplates()
         {
-            throw new NotImplementedException();
+            EngineCurrencyManager.DataSourceEngine?.RefreshTemplates();
         }
     }
 }

@@ -33,20 +33,32 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
             catch (WebException ex) when (ex.Response != null)
             {
-                AimError error;
-                using (var stream = ex.Response.GetResponseStream())
+                var error = ReadError(ex.Response);
+                if (error == null)
                 {
-                    try
-                    {
-                        error = (AimError)new DataContractJsonSerializer(typeof(AimError)).ReadObject(stream);
-                    }
-                    catch (SerializationException)
-                    {
-                        throw ex;
-                    }
+                    throw;
                 }
 
                 throw new InvalidOperationException($"{error.ErrorCode}: {error.ErrorMsg}", ex);
+            }
+        }
+
+        /// <summary>
+        /// The error the service answered, or null when the answer is not one.
+        /// </summary>
+        private static AimError ReadError(WebResponse response)
+        {
+            using (response)
+            using (var stream = response.GetResponseStream())
+            {
+                try
+                {
+                    return (AimError)new DataContractJsonSerializer(typeof(AimError)).ReadObject(stream);
+                }
+                catch (SerializationException)
+                {
+                    return null;
+                }
             }
         }
 

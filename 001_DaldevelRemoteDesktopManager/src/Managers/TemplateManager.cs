@@ -1482,7 +1482,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// The options are saved only when the template was actually removed and save is true.
+        /// The local template with the entry's ID is removed, so a copy of it removes it too. The
+        /// options are saved only when the template was actually removed and save is true.
         /// </summary>
         public static void RemoveLocalTemplate(Connection connection, bool save = true)
         {
@@ -1491,7 +1492,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return;
             }
 
-            if (OptionManager.Options.Templates.Remove(connection) && save)
+            if (OptionManager.Options.Templates.RemoveAll(t => t.ID == connection.ID) > 0 && save)
             {
                 OptionManager.SaveOptions();
             }

@@ -16,12 +16,14 @@ namespace Services.Managers
         private static extern IntPtr dlopen(string fileName, int flags);
 
         /// <summary>
-        /// Loads the library from the folder of this assembly when it is there, else by name from the
-        /// system's library path. Returns the handle, or IntPtr.Zero when it cannot be loaded.
+        /// Loads the library from the folder this assembly was loaded from (before any shadow copy) when
+        /// it is there, else by name from the system's library path. Returns the handle, or IntPtr.Zero
+        /// when it cannot be loaded.
         /// </summary>
         public static IntPtr Load(string name)
         {
-            var path = Path.Combine(Path.GetDirectoryName(typeof(LibraryManager).Assembly.Location), name);
+            var folder = Path.GetDirectoryName(new Uri(typeof(LibraryManager).Assembly.CodeBase).LocalPath);
+            var path = Path.Combine(folder, name);
             return dlopen(File.Exists(path) ? path : name, RTLD_NOW | RTLD_GLOBAL);
         }
     }

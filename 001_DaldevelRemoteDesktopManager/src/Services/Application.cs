@@ -18,12 +18,13 @@ namespace Daldevel.RemoteDesktopManager.Services
                 return;
             }
 
-            Gtk.Application.Invoke((sender, e) =>
+            GLib.Idle.Add(() =>
             {
                 if (gtk_main_level() > 0)
                 {
                     Gtk.Application.Quit();
                 }
+                return false;
             });
         }
     }

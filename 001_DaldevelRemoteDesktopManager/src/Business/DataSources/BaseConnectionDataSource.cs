@@ -27,6 +27,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         [XmlIgnore]
         public DataSourceContext Context { get; set; } = new DataSourceContext();
 
+        [XmlIgnore]
         public bool IsLogged { get; protected set; }
 
         public bool IsSQLite => DataSourceType == DataSourceType.SQLite;

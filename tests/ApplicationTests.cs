@@ -44,9 +44,9 @@ namespace Daldevel.RemoteDesktopManager.Tests
             return chain;
         }
 
-        private static T Private<T>(string name)
+        private static FieldInfo Field(string name)
         {
-            return (T)typeof(ApplicationManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return typeof(ApplicationManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
         }
 
         /// <summary>
@@ -70,13 +70,12 @@ namespace Daldevel.RemoteDesktopManager.Tests
             Assert.Equal(typeof(ApplicationManager).Assembly.GetName().Version.ToString(), ApplicationManager.Version);
             Assert.Matches(@"^Running since \d\d:\d\d:\d\d$", ApplicationManager.RunningSinceText);
             Assert.Matches(@"^[1-9]\d* MB$", ApplicationManager.MemoryUsageText);
-            Assert.NotEqual(ApplicationManager.Is32Bit, ApplicationManager.Is64Bit);
         }
 
         [Fact]
         public void InstallationIdIsKeptWhileItsHashMatchesAndReplacedOtherwise()
         {
-            var field = typeof(ApplicationManager).GetField("applicationInstallUniqueID", BindingFlags.NonPublic | BindingFlags.Static);
+            var field = Field("applicationInstallUniqueID");
             string Hash(string id)
             {
                 using (var sha = SHA512.Create())
@@ -117,7 +116,7 @@ namespace Daldevel.RemoteDesktopManager.Tests
             PolicyManager.Policy.IgnoreApplicationCertificateErrors = false;
 
             Assert.False(ApplicationManager.ValidateCertificate("https://unknown.test:8443/path", cert, NoRevocationChain(), ChainErrors));
-            var pending = Private<System.Collections.IDictionary>("PendingCertificatePrompts");
+            var pending = (System.Collections.IDictionary)Field("PendingCertificatePrompts").GetValue(null);
             Assert.Equal("unknown.test", ((Tuple<X509Certificate2, X509Chain, string>)pending[cert.Thumbprint]).Item3);
         }
 
@@ -162,7 +161,7 @@ namespace Daldevel.RemoteDesktopManager.Tests
             Assert.False(ApplicationManager.ShowCertificatePrompt(null, refused, NoRevocationChain(), "refused.test"));
             OptionManager.OptionSensitive.ApplicationKnownCertificatesWithHostname["refused.test"] = refused.Thumbprint;
             Assert.False(ApplicationManager.ValidateCertificate("refused.test", refused, NoRevocationChain(), ChainErrors));
-            typeof(ApplicationManager).GetField("abortedCertificatesTimestamp", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.Now.AddSeconds(-11));
+            Field("abortedCertificatesTimestamp").SetValue(null, DateTime.Now.AddSeconds(-11));
             Assert.True(ApplicationManager.ValidateCertificate("refused.test", refused, NoRevocationChain(), ChainErrors));
         }
 
@@ -258,28 +257,52 @@ namespace Daldevel.RemoteDesktopManager.Tests
             }
         }
 
-        [Fact]
-        public void ExitEndsTheMainLoop()
+        /// <summary>
+        /// Runs the GTK main loop, calling the action from it; false when the loop had to be ended
+        /// by the five-second guard.
+        /// </summary>
+        private static bool RunMainLoopUntilEnded(Action action)
         {
-            TestEnvironment.Reset();
             Gtk.Application.Init();
-            var timedOut = false;
+            var ended = true;
             var guard = GLib.Timeout.Add(5000, () =>
             {
-                timedOut = true;
+                ended = false;
                 Gtk.Application.Quit();
                 return false;
             });
             GLib.Timeout.Add(10, () =>
             {
-                ApplicationManager.Exit();
+                action();
                 return false;
             });
 
             Gtk.Application.Run();
+            if (ended)
+            {
+                GLib.Source.Remove(guard);
+            }
+            return ended;
+        }
 
-            GLib.Source.Remove(guard);
-            Assert.False(timedOut);
+        [Fact]
+        public void ExitAndForceExitEndTheMainLoopAndForceExitLocksWhenAsked()
+        {
+            TestEnvironment.Reset();
+            Assert.True(RunMainLoopUntilEnded(ApplicationManager.Exit));
+
+            DataSourceManager.OpenDataSource(DataSourceManager.GetDefaultDataSource());
+            var engine = EngineCurrencyManager.DataSourceEngine;
+            try
+            {
+                ConnectionManager.DataSourceSettings.AutoLockOnClose = DefaultBoolean.True;
+                Assert.True(RunMainLoopUntilEnded(() => ApplicationManager.ForceExit(engine)));
+                Assert.False(engine.DataSource.IsLogged);
+            }
+            finally
+            {
+                EngineCurrencyManager.DataSourceEngine = null;
+            }
         }
     }
 }

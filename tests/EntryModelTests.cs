@@ -10,6 +10,7 @@ namespace Daldevel.RemoteDesktopManager.Tests
         private static Connection CreateEntry()
         {
             var entry = new Connection { Name = "srv01", ConnectionType = ConnectionType.Credentials, HostFull = "srv01:3390" };
+            entry.Host = "srv02";
             entry.Credentials.UserName = "ann";
             entry.Credentials.Password = "secret";
             entry.MetaInformation.PasswordHistory = new[] { new PasswordHistory { Password = "old" } };
@@ -25,7 +26,8 @@ namespace Daldevel.RemoteDesktopManager.Tests
             var read = (Connection[])SerializationManager.LoadObjectFromString(SerializationManager.SaveObjectToString(new[] { entry }), typeof(Connection[]));
 
             Assert.Equal(entry.ID, read[0].ID);
-            Assert.Equal("srv01:3390", read[0].HostFull);
+            Assert.Equal("srv02:3390", read[0].HostFull);
+            Assert.Equal("srv02", read[0].Host);
             Assert.Equal("secret", read[0].Credentials.Password);
             Assert.Equal("old", read[0].MetaInformation.PasswordHistory[0].Password);
             Assert.Equal(entry.IDString, read[0].Children[0].ParentID);
@@ -42,7 +44,7 @@ namespace Daldevel.RemoteDesktopManager.Tests
 
             Connection.ResetID(copy);
             Assert.NotEqual(entry.ID, copy.ID);
-            Assert.NotEqual(entry.Children[0].ID, copy.Children[0].ID);
+            Assert.Equal(entry.Children[0].ID, copy.Children[0].ID);
             Assert.Equal(copy.IDString, copy.Children[0].ParentID);
 
             copy.ClearPasswordHistory();

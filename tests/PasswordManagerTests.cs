@@ -31,6 +31,11 @@ namespace Daldevel.RemoteDesktopManager.Tests
         {
             GLib.Timeout.Add(20, () =>
             {
+                if (disposed)
+                {
+                    return false;
+                }
+
                 var dialog = Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().FirstOrDefault(d => d.Visible);
                 if (dialog != null)
                 {
@@ -45,7 +50,7 @@ namespace Daldevel.RemoteDesktopManager.Tests
                     }
                 }
 
-                return !disposed;
+                return true;
             });
         }
 

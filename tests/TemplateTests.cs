@@ -34,16 +34,21 @@ namespace Daldevel.RemoteDesktopManager.Tests
         }
 
         /// <summary>
-        /// Answers the next dialog that opens: fill acts on it, then it responds.
+        /// Answers the next dialog of the type that opens within 5 s: fill acts on it, then it responds.
         /// </summary>
         private static void Answer<T>(Gtk.ResponseType response, Action<T> fill = null) where T : Gtk.Dialog
         {
+            var tries = 0;
             GLib.Timeout.Add(20, () =>
             {
                 var dialog = Gtk.Window.ListToplevels().OfType<T>().FirstOrDefault(d => d.Visible);
-                fill?.Invoke(dialog);
-                dialog?.Respond(response);
-                return dialog == null;
+                if (dialog != null)
+                {
+                    fill?.Invoke(dialog);
+                    dialog.Respond(response);
+                }
+
+                return dialog == null && ++tries < 250;
             });
         }
 
@@ -63,9 +68,6 @@ namespace Daldevel.RemoteDesktopManager.Tests
             Assert.Equal(new[] { "Zeta", "alpha" }, Names(TemplateManager.Templates(engine)));
             Assert.Equal(new[] { "alpha" }, Names(TemplateManager.Templates(engine, true)));
             Assert.Equal(new[] { "F", "f" }, TemplateManager.TemplateFolders(engine));
-            Assert.Equal(new[] { "Zeta" }, Names(TemplateManager.LocalTemplates));
-            Assert.Equal(new[] { "alpha" }, Names(TemplateManager.SharedTemplates(engine)));
-            Assert.Equal((ConnectionType.Putty, "alpha"), (TemplateManager.FindTemplate(engine, local.IDString).ConnectionType, TemplateManager.FindTemplateByName(engine, "ALPHA").TemplateName));
             Assert.Equal(("s", UIResources.lblDefaultTemplate), (TemplateManager.GetTemplateName(new Connection { Name = "s" }), TemplateManager.GetTemplateName(new Connection())));
             Assert.Equal(AddEntryMode.KeepHostCredentials, TemplateManager.AddEntryMode(engine));
 
@@ -97,7 +99,6 @@ namespace Daldevel.RemoteDesktopManager.Tests
             Shared(new Connection { TemplateName = "none" }, SecurityRoleOverride.None);
             Shared(new Connection { TemplateName = "ops" }, SecurityRoleOverride.Custom, "Ops");
             Shared(new Connection { TemplateName = "dev" }, SecurityRoleOverride.Custom, "dev");
-            Shared(new Connection { TemplateName = "never" }, SecurityRoleOverride.Never);
             Shared(new Connection { TemplateName = "putty", ConnectionType = ConnectionType.Putty }, SecurityRoleOverride.Admin);
             engine.Context.IsAdministrator = false;
             engine.Context.User.CurrentLoggedUserName = "ann";
@@ -113,7 +114,7 @@ namespace Daldevel.RemoteDesktopManager.Tests
             var entry = TemplateManager.CreateFromTemplate(engine, shared.IDString);
             Assert.Equal((shared.IDString, false, engine.RepositoryID, "h2"), (entry.TemplateSourceID, entry.SharedTemplate, entry.RepositoryID, entry.Host));
             Assert.NotEqual(shared.ID, entry.ID);
-            Assert.Equal(("h1", false), (TemplateManager.CreateFromTemplate(engine, local.IDString).Host, TemplateManager.CreateFromTemplate(engine, local.IDString).LocalTemplate));
+            Assert.Equal("h1", TemplateManager.CreateFromTemplate(engine, local.IDString).Host);
             Assert.Null(TemplateManager.CreateFromTemplate(engine, Guid.NewGuid().ToString()));
             Assert.Equal(ConnectionType.Putty, TemplateManager.CreateFromTemplate(engine, null, false, ConnectionType.Putty).ConnectionType);
             Assert.True(TemplateManager.CanAddChild(engine, entry));

@@ -43,9 +43,28 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool IsSubConnection => !string.IsNullOrEmpty(ParentID);
 
-        public string Host { get; set; }
-
+        /// <summary>
+        /// The host as written, with its ":port" when it has one.
+        /// </summary>
         public string HostFull { get; set; } = string.Empty;
+
+        /// <summary>
+        /// HostFull without its ":port"; setting it keeps the port.
+        /// </summary>
+        [XmlIgnore]
+        public string Host
+        {
+            get
+            {
+                var index = HostFull?.LastIndexOf(':') ?? -1;
+                return index < 0 ? HostFull : HostFull.Substring(0, index);
+            }
+            set
+            {
+                var index = HostFull?.LastIndexOf(':') ?? -1;
+                HostFull = (value ?? string.Empty) + (index < 0 ? string.Empty : HostFull.Substring(index));
+            }
+        }
 
         public int HostPort { get; set; }
 
@@ -240,14 +259,13 @@ namespace Daldevel.RemoteDesktopManager.Business
         }
 
         /// <summary>
-        /// Gives the entry and its children new IDs, the children keeping their parent link.
+        /// Gives the entry a new ID; its children keep theirs and follow it as their parent.
         /// </summary>
         public static void ResetID(Connection connection)
         {
             connection.ID = Guid.NewGuid();
             foreach (var child in connection.Children)
             {
-                ResetID(child);
                 child.ParentID = connection.IDString;
             }
         }

@@ -29,7 +29,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// </summary>
         public TemplatePermission GetPermissions(SecurityRoleRight right)
         {
-            return Permissions.FirstOrDefault(p => p.Right == right) ?? new TemplatePermission { Right = right, Override = SecurityRoleOverride.Default };
+            return Permissions.FirstOrDefault(p => p.Right == right) ?? new TemplatePermission { Right = right, Override = SecurityRoleOverride.None };
         }
     }
 

@@ -221,11 +221,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
     public enum SecurityRoleOverride
     {
-        Default,
         None,
         Admin,
-        Custom,
-        Never
+        Custom
     }
 
     public enum SecurityRoleRight

@@ -24,17 +24,7 @@ namespace Services.Helpers
 
         private static bool IsExecutable(string file)
         {
-            if (!File.Exists(file))
-            {
-                return false;
-            }
-
-            if (Environment.OSVersion.Platform != PlatformID.Unix)
-            {
-                return true;
-            }
-
-            return access(file, ExecuteAccess) == 0;
+            return File.Exists(file) && access(file, ExecuteAccess) == 0;
         }
 
         private const int ExecuteAccess = 1;

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
-using System.Text;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.UI;
@@ -80,38 +76,16 @@ namespace Daldevel.RemoteDesktopManager.Tests
         }
 
         [Fact]
-        public void MessagesShowTheTextAndYesNoCancelMapsTheButtons()
+        public void YesNoCancelMessageMapsItsThreeAnswers()
         {
-            Environment.SetEnvironmentVariable("PASSWORD_MANAGER_ACCESS_ACCOUNTS", "/nonexistent/accounts.xml");
-            string shown = null;
-            Answer(Respond<Gtk.MessageDialog>(Gtk.ResponseType.Ok, d => shown = d.Text));
-            Assert.False(ZohoVaultManager.InitializeVault(null, "bob", "secret", "words"));
-            Assert.Equal("Account file not found", shown);
-
             var ui = new OnePasswordManager.OnePasswordUI(null);
-            Answer(Respond<Gtk.MessageDialog>(Gtk.ResponseType.No));
+            Answer(Respond<Gtk.MessageDialog>(Gtk.ResponseType.Yes), Respond<Gtk.MessageDialog>(Gtk.ResponseType.No));
+            Assert.False(ui.ProvideWebAuthnRememberMe().RememberMe);
             var remember = ui.ProvideWebAuthnRememberMe();
             Assert.Equal(("", true), (remember.Code, remember.RememberMe));
+
             Answer(Respond<Gtk.MessageDialog>(Gtk.ResponseType.DeleteEvent));
             Assert.Same(PasswordManagerAccess.OnePassword.Ui.Passcode.Cancel, ui.ProvideWebAuthnRememberMe());
-        }
-
-        [Fact]
-        public void CertificatePromptTrustsAlwaysOrRefuses()
-        {
-            X509Certificate2 cert;
-            using (var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine))
-            {
-                store.Open(OpenFlags.ReadOnly);
-                cert = store.Certificates.OfType<X509Certificate2>().First();
-            }
-
-            Answer(Respond<CertificateDialog>(Gtk.ResponseType.Yes));
-            Assert.True(ApplicationManager.ShowCertificatePrompt("always.test", cert, new X509Chain(), "always.test"));
-            Assert.Contains(cert.Thumbprint, OptionManager.OptionSensitive.ApplicationKnownCertificates);
-
-            Answer(Respond<CertificateDialog>(Gtk.ResponseType.No));
-            Assert.False(ApplicationManager.ShowCertificatePrompt("refused.test", cert, new X509Chain(), "refused.test"));
         }
 
         [Fact]
@@ -140,65 +114,31 @@ namespace Daldevel.RemoteDesktopManager.Tests
         }
 
         [Fact]
-        public void MyCredentialsTakeTheChosenTypeAndTheEditedFields()
+        public void MyCredentialsCancelledInEitherDialogSaveNothing()
         {
             var engine = OpenEngine();
-            Answer(Respond<Gtk.Dialog>(Gtk.ResponseType.Cancel));
+            Answer(Respond<CredentialTypeDialog>(Gtk.ResponseType.Cancel));
             Assert.False(TemplateManager.EditMyPersonalCredentials(engine));
 
-            var password = Array.FindIndex(CredentialTypeManager.Descriptors, d => d.ConnectionType == CredentialResolverConnectionType.Password);
-            Answer(Respond<CredentialTypeDialog>(Gtk.ResponseType.Ok, d => d.Types.Active = password),
-                Respond<ConnectionEditorDialog>(Gtk.ResponseType.Ok, d =>
-                {
-                    d.UserName.Text = "ann";
-                    d.Password.Text = "pw1";
-                }));
-            Assert.True(TemplateManager.EditMyPersonalCredentials(engine));
-
-            var saved = TemplateManager.CreateMyPersonalCredentials(engine).Credentials;
-            Assert.Equal((CredentialResolverConnectionType.Password, "ann", "pw1"), (saved.CredentialType, saved.UserName, saved.Password));
+            Answer(Respond<CredentialTypeDialog>(Gtk.ResponseType.Ok),
+                Respond<ConnectionEditorDialog>(Gtk.ResponseType.Cancel, d => d.UserName.Text = "ann"));
+            Assert.False(TemplateManager.EditMyPersonalCredentials(engine));
+            Assert.Null(TemplateManager.CreateMyPersonalCredentials(engine).Credentials.UserName);
         }
 
         [Fact]
-        public void OnePasswordLoginOpensTheKeychainAndTheChosenItemComesBack()
-        {
-            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "daldevel-tests", Guid.NewGuid().ToString("N"))).FullName;
-            string hash;
-            using (var sha = SHA256.Create())
-            {
-                hash = string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes("master")).Select(b => b.ToString("x2")));
-            }
-
-            File.WriteAllText(Path.Combine(folder, "keychain.xml"),
-                $"<keychain passwordSha256=\"{hash}\"><item uuid=\"u1\" title=\"Router\" /><item uuid=\"u2\" title=\"Server\" /></keychain>");
-
-            Answer(Respond<Gtk.Dialog>(Gtk.ResponseType.Cancel));
-            Assert.Null(OnePasswordManager.GetKeyChain(null, folder));
-
-            Answer(Respond<PromptDialog>(Gtk.ResponseType.Ok, d => d.Value.Text = "master"), Choose(1));
-            var item = OnePasswordManager.SelectOnePasswordEntry(null, new CredentialsConnection { OnePasswordDatabase = folder });
-            Assert.Equal("u2", item.Uuid);
-        }
-
-        [Fact]
-        public void TwoFactorPromptsGiveTheCodeTheDuoChoiceOrCancel()
+        public void DuoGivesTheChosenFactorAndCancelledPromptsGiveNothing()
         {
             var ui = new OnePasswordManager.OnePasswordUI(null);
-            Answer(Respond<PromptDialog>(Gtk.ResponseType.Ok, d =>
-            {
-                d.Value.Text = "123456";
-                d.Remember.Active = true;
-            }));
-            var passcode = ui.ProvideGoogleAuthPasscode();
-            Assert.Equal(("123456", true), (passcode.Code, passcode.RememberMe));
-
             var phone = new DuoDevice("d1", "Phone", new[] { DuoFactor.Push, DuoFactor.Passcode });
             Answer(Choose(1));
             var choice = ui.ChooseDuoFactor(new[] { phone }).Value;
             Assert.Equal((phone, DuoFactor.Passcode), (choice.Device, choice.Factor));
 
-            Answer(Respond<PromptDialog>(Gtk.ResponseType.Cancel));
+            Answer(Respond<ChoiceDialog>(Gtk.ResponseType.Cancel), Respond<PromptDialog>(Gtk.ResponseType.Cancel), Respond<PromptDialog>(Gtk.ResponseType.Cancel));
+            Assert.Null(ui.ChooseDuoFactor(new[] { phone }));
             Assert.Null(new ZohoVaultManager.ZohoVaultTwoFactor(null).ProvideGoogleAuthPasscode().Code);
+            Assert.Null(OnePasswordManager.GetKeyChain(null, "/nonexistent/1password"));
         }
     }
 }

@@ -104,8 +104,8 @@ namespace Daldevel.RemoteDesktopManager.Tests
             engine.Context.User.CurrentLoggedUserName = "ann";
             engine.Context.Role.UserRoles["ann"] = new[] { "ops" };
 
-            Assert.Equal(new[] { "none", "ops", "putty" }, Names(TemplateManager.GetTemplatesWithPermission(engine, SecurityRoleRight.View)));
-            Assert.Equal(new[] { "none", "ops" }, Names(TemplateManager.GetAddTemplates(engine, new Connection())));
+            Assert.Equal(new[] { "Zeta", "alpha", "none", "ops", "putty" }, Names(TemplateManager.GetTemplatesWithPermission(engine, SecurityRoleRight.View)));
+            Assert.Equal(new[] { "alpha", "none", "ops" }, Names(TemplateManager.GetAddTemplates(engine, new Connection())));
         }
 
         [Fact]
@@ -140,9 +140,9 @@ namespace Daldevel.RemoteDesktopManager.Tests
         [Fact]
         public void TemplateSettingsSubstituteHostAndPort()
         {
-            Connection Apply(Connection source, string host, string hostFull = "")
+            Connection Apply(Connection source, string hostFull)
             {
-                var destination = new Connection { Host = host, HostFull = hostFull };
+                var destination = new Connection { HostFull = hostFull };
                 TemplateManager.ApplySpecificSettingsToTemplate(engine, destination, source);
                 Assert.Equal(source.ID, destination.ID);
                 return destination;
@@ -150,7 +150,7 @@ namespace Daldevel.RemoteDesktopManager.Tests
 
             var custom = Apply(new Connection { Host = "srv01.corp", CustomPort = "$PORT$", HostPort = 3390 }, "$HOST_WITHOUT_DOMAIN$-adm");
             Assert.Equal(("srv01-adm:3390", 3390), (custom.HostFull, custom.HostPort));
-            var inHostFull = Apply(new Connection { Host = "srv02", HostFull = "srv02:2222", HostPort = 22 }, "$HOST$", "old:3389");
+            var inHostFull = Apply(new Connection { HostFull = "srv02:2222", HostPort = 22 }, "$HOST$:3389");
             Assert.Equal(("srv02:2222", 2222), (inHostFull.HostFull, inHostFull.HostPort));
             var management = new Connection { Host = "srv03" };
             management.MetaInformation.ServerRemoteManagementUrl = "https://idrac.corp:8443/ui";

@@ -188,7 +188,8 @@ namespace Daldevel.RemoteDesktopManager
         }
 
         /// <summary>
-        /// Offers each device's factors; the answer is the chosen pair.
+        /// Offers each device's factors; the answer is the chosen pair. The dialog only chooses (a
+        /// Duo passcode is asked by ShowPasswordManagementTwoFactorLogin), whatever chooseFactorOnly says.
         /// </summary>
         public static Duo2FAResult ShowPasswordManagerAccessDuo2FA(DuoDevice[] devices, bool chooseFactorOnly)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -29,6 +30,15 @@ namespace Daldevel.RemoteDesktopManager.Business
         public static string BuildTypeID(string prefix, TType connectionType, string subType)
         {
             return prefix + connectionType + (subType ?? string.Empty);
+        }
+
+        /// <summary>
+        /// The descriptor of the type with the sub-type, else the type's first one.
+        /// </summary>
+        public static T Find<T>(T[] descriptors, TType connectionType, string subType) where T : ConnectionTypeDescriptorBase<TType>
+        {
+            return descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType) && (string.IsNullOrEmpty(subType) || d.SubType == subType))
+                ?? descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType));
         }
     }
 }

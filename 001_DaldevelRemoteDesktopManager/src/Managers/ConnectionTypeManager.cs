@@ -20,8 +20,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static ConnectionTypeDescriptor GetDescriptor(ConnectionType connectionType, string connectionSubType = null)
         {
-            return Descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType) && (string.IsNullOrEmpty(connectionSubType) || d.SubType == connectionSubType))
-                ?? Descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType));
+            return ConnectionTypeDescriptorBase<ConnectionType>.Find(Descriptors, connectionType, connectionSubType);
         }
 
         public static ConnectionTypeDescriptor GetDescriptor(ConnectionEngine engine, Connection connection)

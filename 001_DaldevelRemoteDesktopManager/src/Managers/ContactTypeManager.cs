@@ -20,8 +20,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static ContactTypeDescriptor GetDescriptor(ContactConnectionType connectionType, string connectionSubType = null)
         {
-            return Descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType) && (string.IsNullOrEmpty(connectionSubType) || d.SubType == connectionSubType))
-                ?? Descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType));
+            return ConnectionTypeDescriptorBase<ContactConnectionType>.Find(Descriptors, connectionType, connectionSubType);
         }
     }
 }

@@ -20,8 +20,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static CredentialResolverConnectionTypeDescriptor GetDescriptor(CredentialResolverConnectionType connectionType, string connectionSubType = null)
         {
-            return Descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType) && (string.IsNullOrEmpty(connectionSubType) || d.SubType == connectionSubType))
-                ?? Descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType));
+            return ConnectionTypeDescriptorBase<CredentialResolverConnectionType>.Find(Descriptors, connectionType, connectionSubType);
         }
     }
 }

@@ -30,8 +30,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static DataEntryConnectionTypeDescriptor GetDescriptor(DataEntryConnectionType connectionType, string connectionSubType = null)
         {
-            return Descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType) && (string.IsNullOrEmpty(connectionSubType) || d.SubType == connectionSubType))
-                ?? Descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType));
+            return ConnectionTypeDescriptorBase<DataEntryConnectionType>.Find(Descriptors, connectionType, connectionSubType);
         }
 
         public static Connection CreateConnection(ConnectionEngine engine, DataEntryTemplate dataEntryTemplate)

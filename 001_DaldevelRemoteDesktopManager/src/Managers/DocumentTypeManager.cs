@@ -45,8 +45,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static DocumentTypeDescriptor GetDescriptor(DocumentConnectionType connectionType, string connectionSubType = null)
         {
-            return Descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType) && (string.IsNullOrEmpty(connectionSubType) || d.SubType == connectionSubType))
-                ?? Descriptors.FirstOrDefault(d => d.ConnectionType.Equals(connectionType));
+            return ConnectionTypeDescriptorBase<DocumentConnectionType>.Find(Descriptors, connectionType, connectionSubType);
         }
 
         public static byte[] ExportDocumentToBytes(ConnectionEngine engine, Connection connection)

@@ -7,9 +7,9 @@ namespace Daldevel.RemoteDesktopManager.Services
     public interface IDataSourceService : IService
     {
         delegate void DataSourceChangedEventHandler(BaseConnectionDataSource dataSource);
-        
+
         delegate bool DataSourceChangingEventHandler(BaseConnectionDataSource currentDataSource, BaseConnectionDataSource newDataSource);
-        
+
         event DataSourceChangedEventHandler DataSourceChanged;
         event DataSourceChangingEventHandler DataSourceChanging;
         BaseConnectionDataSource CurrentUIDataSource { get; }

@@ -1,4 +1,3 @@
-
 namespace Daldevel.RemoteDesktopManager.Services
 {
     public interface IDomainService : IService

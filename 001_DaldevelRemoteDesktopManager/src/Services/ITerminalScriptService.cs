@@ -1,8 +1,6 @@
-
 namespace Daldevel.RemoteDesktopManager.Services
 {
     public interface ITerminalScriptService : IService
     {
-        
     }
 }

@@ -7,6 +7,7 @@
  * and the certificate callback, for which libvncclient has no hook, are stored.
  */
 #include <rfb/rfbclient.h>
+#include <errno.h>
 #include <pthread.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -203,14 +204,18 @@ void SetDisplayBuffer(Context *ctx, unsigned char *buffer)
 		CopyToDisplay(ctx, 0, 0, ctx->client->width, ctx->client->height);
 }
 
-/* Waits up to 100 ms for a server message; CheckEventHandles then handles it. */
+/*
+ * Waits up to 100 ms for a server message; CheckEventHandles then handles it. A wait cut short by
+ * a signal (the runtime stops threads with signals for its garbage collector) found no message yet.
+ */
 int WaitForSingleObject(Context *ctx)
 {
 	if (ctx->cancelled || !ctx->client)
 		return ctx->pending = -1;
 	if (ctx->client->buffered > 0)
 		return ctx->pending = 1;
-	return ctx->pending = WaitForMessage(ctx->client, 100000);
+	int pending = WaitForMessage(ctx->client, 100000);
+	return ctx->pending = pending < 0 && errno == EINTR ? 0 : pending;
 }
 
 /* Returns -1 when the connection failed, 0 otherwise. */

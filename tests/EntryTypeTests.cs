@@ -49,14 +49,18 @@ namespace Daldevel.RemoteDesktopManager.Tests
             var comment = new OpenSessionComment { Comment = "ticket 42" };
 
             service.TouchCopyPassword(engine, entry, comment, "from the list");
-            service.TouchCopyCustomData(engine, entry, "PIN");
-            service.TouchCopyCustomData(engine, entry, "PIN", null);
+            entry.Name = "router";
+            service.TouchCopyCustomData(engine, entry, "PIN of $NAME$");
+            service.TouchCopyCustomData(engine, entry, "PIN of $NAME$", null);
+            service.TouchCopyCustomData(engine, entry, "PIN of $NAME$", null, ConnectionLogMessage.None);
 
             var log = engine.DataSource.GetConnectionLog();
-            Assert.Equal(3, log.Length);
+            Assert.Equal(4, log.Length);
             Assert.Equal("from the list - ticket 42", log[0].Message);
             Assert.Equal(entry.ID, log[0].ConnectionID);
+            Assert.Equal("PIN of router", log[1].Message);
             Assert.Equal(log[1].Message, log[2].Message);
+            Assert.Equal("PIN of $NAME$", log[3].Message);
             Assert.Equal(log[1].Action, log[2].Action);
         }
 

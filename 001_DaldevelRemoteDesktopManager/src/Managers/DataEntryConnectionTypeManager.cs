@@ -141,9 +141,23 @@ namespace Daldevel.RemoteDesktopManager.Managers
             Log(engine, connection, "Copy connection string", prompt, null);
         }
 
+        /// <summary>
+        /// The label is recorded with the variables the flags name replaced: the entry's own
+        /// values with the connection flag, the environment's with the system or user flag.
+        /// </summary>
         public static void TouchCopyCustomData(ConnectionEngine engine, Connection connection, string customDataLabel, OpenSessionComment prompt, ConnectionLogMessage logMessage)
         {
-            Log(engine, connection, "Copy custom data", prompt, customDataLabel);
+            var label = customDataLabel ?? string.Empty;
+            if (logMessage.HasFlag(ConnectionLogMessage.IncludeConnectionMacro))
+            {
+                label = VariableManager.ReplaceVariables(engine, label, connection, 0);
+            }
+            else if ((logMessage & (ConnectionLogMessage.IncludeSystemMacro | ConnectionLogMessage.IncludeUserMacro)) != 0)
+            {
+                label = VariableManager.ExpandVariables(engine, label);
+            }
+
+            Log(engine, connection, "Copy custom data", prompt, label);
         }
 
         public static void TouchCopyDomain(ConnectionEngine engine, Connection connection, OpenSessionComment prompt, string description)

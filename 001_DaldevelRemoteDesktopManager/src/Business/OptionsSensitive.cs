@@ -11,8 +11,6 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public SerializableDictionary ApplicationKnownCertificatesWithHostname { get; set; } = new SerializableDictionary();
 
-        public SerializableDictionary CertificateHostPairs { get; set; } = new SerializableDictionary();
-
         public List<string> ZohoVaultSecureStorageList { get; set; } = new List<string>();
     }
 }

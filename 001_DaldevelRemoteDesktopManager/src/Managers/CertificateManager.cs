@@ -10,13 +10,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 {
     /// <summary>
     /// Certificates in the system stores, and the host and certificate pairs the user accepted,
-    /// kept in the sensitive options.
+    /// kept in the sensitive options beside the ones ValidateCertificate accepts.
     /// </summary>
     public static class CertificateManager
     {
         public static bool FindCertificateHostPair(string hostname, X509Certificate2 cert)
         {
-            return OptionManager.OptionSensitive.CertificateHostPairs.TryGetValue(hostname, out var thumbprint) && thumbprint == cert.Thumbprint;
+            return OptionManager.OptionSensitive.ApplicationKnownCertificatesWithHostname.TryGetValue(hostname, out var thumbprint) && thumbprint == cert.Thumbprint;
         }
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static void AddHostCertificatePair(string hostname, X509Certificate2 cert)
         {
-            OptionManager.OptionSensitive.CertificateHostPairs[hostname] = cert.Thumbprint;
+            OptionManager.OptionSensitive.ApplicationKnownCertificatesWithHostname[hostname] = cert.Thumbprint;
             OptionManager.SaveOptionsSensitive();
         }
 

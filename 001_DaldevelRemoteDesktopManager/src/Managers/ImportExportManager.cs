@@ -14,20 +14,22 @@ namespace Daldevel.RemoteDesktopManager.Managers
     public static class ImportExportManager
     {
         /// <summary>
-        /// The entries are copied before the settings strip them, so the callers' entries stay as
-        /// they are. When silent is set, a failure to write is logged instead of thrown.
+        /// Without credentials, the entries are copied before their passwords are removed, so the
+        /// callers' entries stay as they are. When silent is set, a failure to write is logged
+        /// instead of thrown.
         /// </summary>
         public static void ExportToRDMFile(ConnectionEngine engine, string fileName, Connection[] connections, ConnectionExportSettings settings, bool silent)
         {
             try
             {
-                var copies = connections.Select(c => c.Clone(false)).ToArray();
+                var exported = connections;
                 if (!settings.IncludeCredentials)
                 {
-                    copies.ForEach(RemovePasswords);
+                    exported = connections.Select(c => c.Clone(false)).ToArray();
+                    exported.ForEach(RemovePasswords);
                 }
 
-                var text = SerializationManager.SaveObjectToString(copies);
+                var text = SerializationManager.SaveObjectToString(exported);
                 if (settings.MasterKey != null)
                 {
                     text = Managed.EncryptWithKeyAsBase64String(text, Convert.FromBase64String(StringUtils.SecureStringToString(settings.MasterKey)));

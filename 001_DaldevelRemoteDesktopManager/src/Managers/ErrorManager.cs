@@ -25,24 +25,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static T AsException<T>(Exception exception, params string[] messages) where T : Exception
         {
-            for (var current = exception; current != null; current = current.InnerException)
-            {
-                if (current is T found && HasMessage(found, messages))
-                {
-                    return found;
-                }
-
-                if (current is AggregateException aggregate)
-                {
-                    var inner = aggregate.InnerExceptions.Select(e => AsException<T>(e, messages)).FirstOrDefault(e => e != null);
-                    if (inner != null)
-                    {
-                        return inner;
-                    }
-                }
-            }
-
-            return null;
+            return Find<T>(exception, e => HasMessage(e, messages));
         }
 
         /// <summary>
@@ -114,15 +97,33 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static bool IsSQLException(Exception exception, params int[] errorCodes)
         {
+            return Find<DbException>(exception, db => errorCodes.Contains(db is SqlException sql ? sql.Number : db.ErrorCode)) != null;
+        }
+
+        /// <summary>
+        /// The first exception of type T that matches, the given one or an inner one at any depth,
+        /// an aggregate's inner exceptions included.
+        /// </summary>
+        private static T Find<T>(Exception exception, Func<T, bool> matches) where T : Exception
+        {
             for (var current = exception; current != null; current = current.InnerException)
             {
-                if (current is DbException db && errorCodes.Contains(db is SqlException sql ? sql.Number : db.ErrorCode))
+                if (current is T found && matches(found))
                 {
-                    return true;
+                    return found;
+                }
+
+                if (current is AggregateException aggregate)
+                {
+                    var inner = aggregate.InnerExceptions.Select(e => Find(e, matches)).FirstOrDefault(e => e != null);
+                    if (inner != null)
+                    {
+                        return inner;
+                    }
                 }
             }
 
-            return false;
+            return null;
         }
 
         private static bool HasMessage(Exception exception, string[] messages)

@@ -27,7 +27,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public abstract string TypeID { get; }
 
-        public static string BuildTypeID(string prefix, TType connectionType, string subType)
+        protected static string BuildTypeID(string prefix, TType connectionType, string subType)
         {
             return prefix + connectionType + (subType ?? string.Empty);
         }

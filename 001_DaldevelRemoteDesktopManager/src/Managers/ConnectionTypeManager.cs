@@ -15,7 +15,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string GetTypeID(ConnectionType connectionType, string connectionSubType)
         {
-            return ConnectionTypeDescriptor.BuildTypeID("", connectionType, connectionSubType);
+            return new ConnectionTypeDescriptor(connectionType, connectionSubType).TypeID;
         }
 
         public static ConnectionTypeDescriptor GetDescriptor(ConnectionType connectionType, string connectionSubType = null)

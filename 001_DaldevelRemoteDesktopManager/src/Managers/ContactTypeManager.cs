@@ -15,7 +15,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string GetTypeID(ContactConnectionType connectionType, string connectionSubType)
         {
-            return ContactTypeDescriptor.BuildTypeID("Contact", connectionType, connectionSubType);
+            return new ContactTypeDescriptor(connectionType, connectionSubType).TypeID;
         }
 
         public static ContactTypeDescriptor GetDescriptor(ContactConnectionType connectionType, string connectionSubType = null)

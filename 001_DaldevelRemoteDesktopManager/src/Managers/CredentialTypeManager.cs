@@ -15,7 +15,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string GetTypeID(CredentialResolverConnectionType connectionType, string connectionSubType)
         {
-            return CredentialResolverConnectionTypeDescriptor.BuildTypeID("Credential", connectionType, connectionSubType);
+            return new CredentialResolverConnectionTypeDescriptor(connectionType, connectionSubType).TypeID;
         }
 
         public static CredentialResolverConnectionTypeDescriptor GetDescriptor(CredentialResolverConnectionType connectionType, string connectionSubType = null)

@@ -25,7 +25,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string GetTypeID(DataEntryConnectionType connectionType, string connectionSubType)
         {
-            return DataEntryConnectionTypeDescriptor.BuildTypeID("DataEntry", connectionType, connectionSubType);
+            return new DataEntryConnectionTypeDescriptor(connectionType, connectionSubType).TypeID;
         }
 
         public static DataEntryConnectionTypeDescriptor GetDescriptor(DataEntryConnectionType connectionType, string connectionSubType = null)

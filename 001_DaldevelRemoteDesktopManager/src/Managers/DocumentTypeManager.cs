@@ -40,7 +40,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string GetTypeID(DocumentConnectionType connectionType, string connectionSubType)
         {
-            return DocumentTypeDescriptor.BuildTypeID("Document", connectionType, connectionSubType);
+            return new DocumentTypeDescriptor(connectionType, connectionSubType).TypeID;
         }
 
         public static DocumentTypeDescriptor GetDescriptor(DocumentConnectionType connectionType, string connectionSubType = null)

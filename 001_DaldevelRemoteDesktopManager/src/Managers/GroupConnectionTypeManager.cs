@@ -15,7 +15,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string GetTypeID(GroupConnectionType connectionType, string connectionSubType)
         {
-            return GroupConnectionTypeDescriptor.BuildTypeID("Group", connectionType, connectionSubType);
+            return new GroupConnectionTypeDescriptor(connectionType, connectionSubType).TypeID;
         }
 
         public static GroupConnectionTypeDescriptor GetDescriptor(GroupConnectionType connectionType, string connectionSubType = null)

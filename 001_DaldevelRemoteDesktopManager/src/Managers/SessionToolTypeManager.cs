@@ -15,7 +15,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string GetTypeID(SessionToolConnectionType connectionType, string connectionSubType)
         {
-            return SessionToolConnectionTypeDescriptor.BuildTypeID("SessionTool", connectionType, connectionSubType);
+            return new SessionToolConnectionTypeDescriptor(connectionType, connectionSubType).TypeID;
         }
 
         public static SessionToolConnectionTypeDescriptor GetDescriptor(SessionToolConnectionType connectionType, string connectionSubType = null)

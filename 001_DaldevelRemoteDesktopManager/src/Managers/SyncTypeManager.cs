@@ -15,7 +15,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string GetTypeID(SyncConnectionType connectionType, string connectionSubType)
         {
-            return SyncTypeDescriptor.BuildTypeID("Sync", connectionType, connectionSubType);
+            return new SyncTypeDescriptor(connectionType, connectionSubType).TypeID;
         }
 
         public static SyncTypeDescriptor GetDescriptor(SyncConnectionType connectionType, string connectionSubType = null)

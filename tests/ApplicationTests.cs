@@ -49,19 +49,6 @@ namespace Daldevel.RemoteDesktopManager.Tests
             return typeof(ApplicationManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
         }
 
-        /// <summary>
-        /// Answers the next dialog that shows with the response.
-        /// </summary>
-        private static void Answer(Gtk.ResponseType response)
-        {
-            GLib.Timeout.Add(20, () =>
-            {
-                var dialog = Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().FirstOrDefault(d => d.Visible);
-                dialog?.Respond(response);
-                return dialog == null;
-            });
-        }
-
         [Fact]
         public void StatusTextsShowVersionMemoryAndRunningTime()
         {
@@ -148,16 +135,16 @@ namespace Daldevel.RemoteDesktopManager.Tests
             var always = MakeCertificate("always.test");
             var refused = MakeCertificate("refused.test");
 
-            Answer(Gtk.ResponseType.Ok);
+            TestEnvironment.Answer(d => d.Respond(Gtk.ResponseType.Ok));
             Assert.True(ApplicationManager.ShowCertificatePrompt("session.test", session, NoRevocationChain(), null));
             Assert.True(ApplicationManager.ValidateCertificate("session.test", session, NoRevocationChain(), ChainErrors));
 
-            Answer(Gtk.ResponseType.Yes);
+            TestEnvironment.Answer(d => d.Respond(Gtk.ResponseType.Yes));
             Assert.True(ApplicationManager.ShowCertificatePrompt(null, always, NoRevocationChain(), "always.test"));
             OptionManager.Reload();
             Assert.True(ApplicationManager.ValidateCertificate("always.test", always, NoRevocationChain(), ChainErrors));
 
-            Answer(Gtk.ResponseType.No);
+            TestEnvironment.Answer(d => d.Respond(Gtk.ResponseType.No));
             Assert.False(ApplicationManager.ShowCertificatePrompt(null, refused, NoRevocationChain(), "refused.test"));
             OptionManager.OptionSensitive.ApplicationKnownCertificatesWithHostname["refused.test"] = refused.Thumbprint;
             Assert.False(ApplicationManager.ValidateCertificate("refused.test", refused, NoRevocationChain(), ChainErrors));

@@ -48,24 +48,6 @@ namespace Daldevel.RemoteDesktopManager.Tests
             return EngineCurrencyManager.DataSourceEngine = new ConnectionEngine(dataSource);
         }
 
-        /// <summary>
-        /// Answers the dialogs that open next, in order.
-        /// </summary>
-        private static void Answer(params Action<Gtk.Dialog>[] answers)
-        {
-            var queue = new Queue<Action<Gtk.Dialog>>(answers);
-            GLib.Timeout.Add(20, () =>
-            {
-                var dialog = Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().FirstOrDefault(d => d.Visible);
-                if (dialog != null)
-                {
-                    queue.Dequeue()(dialog);
-                }
-
-                return queue.Count > 0;
-            });
-        }
-
         private static Action<Gtk.Dialog> Edit(string userName, string password)
         {
             return d =>
@@ -117,15 +99,15 @@ namespace Daldevel.RemoteDesktopManager.Tests
         {
             var engine = Open();
             var password = Array.FindIndex(CredentialTypeManager.Descriptors, d => d.ConnectionType == CredentialResolverConnectionType.Password);
-            Answer(d => { ((CredentialTypeDialog)d).Types.Active = password; d.Respond(Gtk.ResponseType.Ok); }, Edit("ann", "pw1"));
+            TestEnvironment.Answer(d => { ((CredentialTypeDialog)d).Types.Active = password; d.Respond(Gtk.ResponseType.Ok); }, Edit("ann", "pw1"));
             Assert.True(TemplateManager.EditMyPersonalCredentials(engine));
-            Answer(Edit("key", "pw3"));
+            TestEnvironment.Answer(Edit("key", "pw3"));
             Assert.True(TemplateManager.EditMyPersonalPrivateKey(engine));
 
             Assert.Equal("pw1", TemplateManager.ResolveMyDefaultCredentials(engine).Password);
             Assert.Equal("pw3", TemplateManager.CreateMyPersonalPrivateKey(OpenFileOnly()).Credentials.Password);
 
-            Answer(d => d.Respond(Gtk.ResponseType.Cancel));
+            TestEnvironment.Answer(d => d.Respond(Gtk.ResponseType.Cancel));
             Assert.Null(TemplateManager.CreateMyPrivilegedAccount(engine, true));
         }
 

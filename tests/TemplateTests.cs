@@ -34,21 +34,14 @@ namespace Daldevel.RemoteDesktopManager.Tests
         }
 
         /// <summary>
-        /// Answers the next dialog of the type that opens within 5 s: fill acts on it, then it responds.
+        /// Answers the next dialog, of the type given: fill acts on it, then it responds.
         /// </summary>
         private static void Answer<T>(Gtk.ResponseType response, Action<T> fill = null) where T : Gtk.Dialog
         {
-            var tries = 0;
-            GLib.Timeout.Add(20, () =>
+            TestEnvironment.Answer(d =>
             {
-                var dialog = Gtk.Window.ListToplevels().OfType<T>().FirstOrDefault(d => d.Visible);
-                if (dialog != null)
-                {
-                    fill?.Invoke(dialog);
-                    dialog.Respond(response);
-                }
-
-                return dialog == null && ++tries < 250;
+                fill?.Invoke((T)d);
+                d.Respond(response);
             });
         }
 

@@ -63,7 +63,27 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static string ConfigurationFileName => Path.Combine(FileManager.LocalApplicationDirectory, "DataSources.xml");
 
-        private static XmlSerializer ConfigurationSerializer => new XmlSerializer(typeof(DataSourceConfiguration), DataSourceTypeManager.DataSourceTypes.Select(t => t.GetType()).ToArray());
+        private static XmlSerializer configurationSerializer;
+        private static int configurationSerializerTypeCount;
+
+        /// <summary>
+        /// Built again only when a data source type was registered since: a serializer made with
+        /// extra types is not cached by the framework, and each one generates an assembly.
+        /// </summary>
+        private static XmlSerializer ConfigurationSerializer
+        {
+            get
+            {
+                var types = DataSourceTypeManager.DataSourceTypes;
+                if (configurationSerializer == null || configurationSerializerTypeCount != types.Length)
+                {
+                    configurationSerializer = new XmlSerializer(typeof(DataSourceConfiguration), types.Select(t => t.GetType()).ToArray());
+                    configurationSerializerTypeCount = types.Length;
+                }
+
+                return configurationSerializer;
+            }
+        }
 
         private static DataSourceConfiguration Configuration
         {

@@ -170,6 +170,7 @@ namespace Daldevel.RemoteDesktopManager.Tests
             one.StoreString("token", "1");
             new OnePasswordManager.OnePasswordSecureStorage("bob").StoreString("token", "2");
             one.StoreString("token", "3");
+            OptionManager.Reload();
             Assert.Equal(2, OptionManager.OptionExtension.OnePasswordWebRememberMeList.Count);
             Assert.Equal("3", one.LoadString("token"));
 
@@ -177,6 +178,7 @@ namespace Daldevel.RemoteDesktopManager.Tests
             zoho.StoreString("session", "1");
             zoho.StoreString("remember-me", "2");
             zoho.StoreString("session", "3");
+            OptionManager.Reload();
             Assert.Equal(2, OptionManager.OptionSensitive.ZohoVaultSecureStorageList.Count);
             Assert.Equal("3", zoho.LoadString("session"));
             Assert.Equal("2", zoho.LoadString("remember-me"));

@@ -201,11 +201,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     if (line.StartsWith(identifier))
                     {
                         list[i] = $"{identifier}|{ObfuscationUtils.Obfuscate(value, encryptionKey)}";
+                        OptionManager.SaveOptionExtension();
                         return;
                     }
                 }
 
                 list.Add($"{identifier}|{ObfuscationUtils.Obfuscate(value, encryptionKey)}");
+                OptionManager.SaveOptionExtension();
             }
         }
 

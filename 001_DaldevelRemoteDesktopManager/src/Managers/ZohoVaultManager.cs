@@ -69,11 +69,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     if (list[i].StartsWith(key, StringComparison.Ordinal))
                     {
                         list[i] = key + "|" + ObfuscationUtils.Obfuscate(value, encryptionKey);
+                        OptionManager.SaveOptionsSensitive();
                         return;
                     }
                 }
 
                 list.Add(key + "|" + ObfuscationUtils.Obfuscate(value, encryptionKey));
+                OptionManager.SaveOptionsSensitive();
             }
         }
 

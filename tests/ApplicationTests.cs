@@ -20,21 +20,22 @@ namespace Daldevel.RemoteDesktopManager.Tests
     {
         private const SslPolicyErrors ChainErrors = SslPolicyErrors.RemoteCertificateChainErrors;
 
+        private static readonly string CertificateFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "daldevel-tests", Guid.NewGuid().ToString("N"))).FullName;
+
         /// <summary>
-        /// A self-signed certificate for the host, made by openssl (Mono has no
-        /// CertificateRequest).
+        /// A certificate for the host, made by openssl (Mono has no CertificateRequest):
+        /// self-signed, or signed by the one made last for the issuer host.
         /// </summary>
-        private static X509Certificate2 MakeCertificate(string host)
+        private static X509Certificate2 MakeCertificate(string host, string issuer = null)
         {
-            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "daldevel-tests", Guid.NewGuid().ToString("N"))).FullName;
-            var file = Path.Combine(folder, "cert.der");
-            var start = new ProcessStartInfo("openssl", $"req -x509 -newkey rsa:2048 -nodes -keyout {folder}/key.pem -subj /CN={host} -addext subjectAltName=DNS:{host} -days 2 -outform DER -out {file}") { UseShellExecute = false, RedirectStandardError = true };
+            var signer = issuer == null ? "" : $" -CA {issuer}.der -CAkey {issuer}.key";
+            var start = new ProcessStartInfo("openssl", $"req -x509 -newkey rsa:2048 -nodes -keyout {host}.key -subj /CN={host} -addext subjectAltName=DNS:{host} -days 2 -outform DER -out {host}.der{signer}") { UseShellExecute = false, RedirectStandardError = true, WorkingDirectory = CertificateFolder };
             using (var process = Process.Start(start))
             {
                 process.StandardError.ReadToEnd();
                 process.WaitForExit();
             }
-            return new X509Certificate2(File.ReadAllBytes(file));
+            return new X509Certificate2(File.ReadAllBytes(Path.Combine(CertificateFolder, host + ".der")));
         }
 
         private static X509Chain NoRevocationChain()
@@ -57,6 +58,7 @@ namespace Daldevel.RemoteDesktopManager.Tests
             Assert.Equal(typeof(ApplicationManager).Assembly.GetName().Version.ToString(), ApplicationManager.Version);
             Assert.Matches(@"^Running since \d\d:\d\d:\d\d$", ApplicationManager.RunningSinceText);
             Assert.Matches(@"^[1-9]\d* MB$", ApplicationManager.MemoryUsageText);
+            Assert.False(ApplicationManager.IsMac);
         }
 
         [Fact]
@@ -111,13 +113,26 @@ namespace Daldevel.RemoteDesktopManager.Tests
         public void ValidateCertificateAcceptsAChainThatBuildsAndAThumbprintBoundToItsFirstHost()
         {
             TestEnvironment.Reset();
-            OptionManager.Options.CheckForServerCertificateRevocation = false;
-            using (var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine))
+            var root = MakeCertificate("root.test");
+            var signed = MakeCertificate("signed.test", "root.test");
+            using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
             {
-                store.Open(OpenFlags.ReadOnly);
-                var root = store.Certificates.OfType<X509Certificate2>().First(c => c.NotBefore < DateTime.Now && c.NotAfter > DateTime.Now.AddDays(1));
-                Assert.True(ApplicationManager.ValidateCertificate("root.test", root, new X509Chain(), ChainErrors));
-                Assert.False(ApplicationManager.ValidateCertificate("root.test", root, new X509Chain(), SslPolicyErrors.RemoteCertificateNameMismatch));
+                store.Open(OpenFlags.ReadWrite);
+                store.Add(root);
+                try
+                {
+                    // With the revocation check on, Mono reports that revocation could not be checked.
+                    foreach (var revocationCheck in new[] { false, true })
+                    {
+                        OptionManager.Options.CheckForServerCertificateRevocation = revocationCheck;
+                        Assert.True(ApplicationManager.ValidateCertificate("signed.test", signed, new X509Chain(), ChainErrors));
+                        Assert.False(ApplicationManager.ValidateCertificate("signed.test", signed, new X509Chain(), SslPolicyErrors.RemoteCertificateNameMismatch));
+                    }
+                }
+                finally
+                {
+                    store.Remove(root);
+                }
             }
 
             var cert = MakeCertificate("first.test");
@@ -135,16 +150,21 @@ namespace Daldevel.RemoteDesktopManager.Tests
             var always = MakeCertificate("always.test");
             var refused = MakeCertificate("refused.test");
 
-            TestEnvironment.Answer(d => d.Respond(Gtk.ResponseType.Ok));
+            var renewed = MakeCertificate("session.test");
+
+            TestEnvironment.Answer(d => d.Respond(Gtk.ResponseType.Ok), d => d.Respond(Gtk.ResponseType.Ok));
             Assert.True(ApplicationManager.ShowCertificatePrompt("session.test", session, NoRevocationChain(), null));
             Assert.True(ApplicationManager.ValidateCertificate("session.test", session, NoRevocationChain(), ChainErrors));
+            Assert.True(ApplicationManager.ShowCertificatePrompt("session.test", renewed, NoRevocationChain(), null));
+            Assert.True(ApplicationManager.ValidateCertificate("session.test", renewed, NoRevocationChain(), ChainErrors));
 
             TestEnvironment.Answer(d => d.Respond(Gtk.ResponseType.Yes));
             Assert.True(ApplicationManager.ShowCertificatePrompt(null, always, NoRevocationChain(), "always.test"));
             OptionManager.Reload();
             Assert.True(ApplicationManager.ValidateCertificate("always.test", always, NoRevocationChain(), ChainErrors));
 
-            TestEnvironment.Answer(d => d.Respond(Gtk.ResponseType.No));
+            TestEnvironment.Answer(d => d.Respond(Gtk.ResponseType.No), d => d.Respond(Gtk.ResponseType.Cancel));
+            Assert.False(ApplicationManager.ShowCertificatePrompt(null, refused, NoRevocationChain(), "refused.test"));
             Assert.False(ApplicationManager.ShowCertificatePrompt(null, refused, NoRevocationChain(), "refused.test"));
             OptionManager.OptionSensitive.ApplicationKnownCertificatesWithHostname["refused.test"] = refused.Thumbprint;
             Assert.False(ApplicationManager.ValidateCertificate("refused.test", refused, NoRevocationChain(), ChainErrors));

@@ -217,8 +217,9 @@ namespace Daldevel.RemoteDesktopManager
 
 		public static bool IsMac
         {
-            // Platform reports Unix on Linux too, so this is true there as well.
-            get { return Environment.OSVersion.Platform == PlatformID.MacOSX || Environment.OSVersion.Platform == PlatformID.Unix || (int)Environment.OSVersion.Platform == 128; }
+            // Platform reports Unix on macOS as well as on Linux, so a Unix counts only where
+            // macOS's own system folder exists.
+            get { return Environment.OSVersion.Platform == PlatformID.MacOSX || ((Environment.OSVersion.Platform == PlatformID.Unix || (int)Environment.OSVersion.Platform == 128) && Directory.Exists("/System/Library/CoreServices")); }
         }
 
         /// <summary>
@@ -459,8 +460,8 @@ namespace Daldevel.RemoteDesktopManager
                 switch (result)
 				{
 					case DialogResult.OK:
-						// Dictionary.Add throws if this hostname already has an entry.
-						KnownCertificatesMemory.Add(hostname, cert.Thumbprint);
+						// A later answer for the same hostname replaces the earlier one.
+						KnownCertificatesMemory[hostname] = cert.Thumbprint;
 						return true;
                     case DialogResult.Yes:
 						OptionManager.OptionSensitive.ApplicationKnownCertificates.Add(cert.Thumbprint);
@@ -469,8 +470,8 @@ namespace Daldevel.RemoteDesktopManager
 					case DialogResult.No:
 					case DialogResult.Cancel:
 						abortedCertificatesTimestamp = DateTime.Now;
-						// Add throws if this hostname is already in the refusal map.
-						AbortedCertificates.Add(hostname, cert.Thumbprint);
+						// A later refusal for the same hostname replaces the earlier one.
+						AbortedCertificates[hostname] = cert.Thumbprint;
 						break;
 				}
 			}
@@ -583,13 +584,12 @@ namespace Daldevel.RemoteDesktopManager
                 }
 
                 // A name mismatch rules out acceptance; with errors unknown, it starts as
-                // acceptable. A chain status keeps it only when its value equals both
-                // offline-revocation flags combined. So an empty status list with no mismatch is
-                // accepted.
+                // acceptable. A chain status keeps it only when it holds no flag other than the two
+                // offline-revocation ones. So an empty status list with no mismatch is accepted.
                 var validOffline = errors == null || (errors.Value & SslPolicyErrors.RemoteCertificateNameMismatch) == 0;
                 foreach (var status in chain.ChainStatus)
                 {
-                    if (status.Status != (X509ChainStatusFlags.OfflineRevocation | X509ChainStatusFlags.RevocationStatusUnknown))
+                    if ((status.Status & ~(X509ChainStatusFlags.OfflineRevocation | X509ChainStatusFlags.RevocationStatusUnknown)) != 0)
                     {
                         validOffline = false;
                         break;

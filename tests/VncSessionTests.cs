@@ -123,6 +123,28 @@ namespace Daldevel.RemoteDesktopManager.Tests
         }
 
         [Fact]
+        public void AppleRemoteDesktopModeAsksForTheDisplayAndFollowsAResize()
+        {
+            using var ardServer = new XvncServer();
+            var session = new VNCSession { Configuration = ardServer.Configuration() };
+            session.Configuration.IsAppleRemoteDesktop = true;
+            var asked = new DisplayInfo2();
+            var size = (0, 0);
+            session.SelectDisplay = (displays, current) => { asked = displays; return 0; };
+            session.DesktopSizeChanged = (width, height) => size = (width, height);
+            Assert.Equal(0, session.Connect());
+            Assert.Equal((1, 320, 240), (asked.numberOfDisplays, asked.displays[0].Width, asked.displays[0].Height));
+
+            session.StartUpdateProcess();
+            ardServer.Run("xrandr --fb 800x600");
+            Assert.True(Wait(() => size == (800, 600)));
+            ardServer.Run("xsetroot -solid blue");
+            Assert.True(Wait(() => Pixel(session, 700, 500) == 0x0000FF));
+            Assert.Equal(800 * 600 * 4, session.MemoryBuffer.Size);
+            session.Disconnect();
+        }
+
+        [Fact]
         public void ConnectFailsWhereNothingListens()
         {
             var session = new VNCSession { Configuration = server.Configuration(XvncServer.FreePort()) };

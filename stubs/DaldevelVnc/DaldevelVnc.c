@@ -2,8 +2,9 @@
  * Stands in for the maker's native VNC client library (libDaldevelVnc.so): it exports the calls
  * that NativeVnc declares and hands the RFB work to Debian's libvncclient. The frame buffer is
  * kept 4 bytes per pixel in B, G, R, X order (Cairo's RGB24 on little-endian machines) and is
- * copied into the display buffer that the caller binds. Settings of the Apple Remote Desktop
- * protocol that libvncclient has no message for (display info, session selection, visibility)
+ * copied into the display buffer that the caller binds. In Apple Remote Desktop mode the server's
+ * screen is described to the display-info callback as one display at the frame buffer's size.
+ * Settings of that protocol that libvncclient has no message for (session selection, visibility)
  * and the certificate callback, for which libvncclient has no hook, are stored.
  */
 #include <rfb/rfbclient.h>
@@ -19,6 +20,30 @@ typedef void (*ServerClipboardCallback)(void *context, const char *text, int len
 typedef void (*DisplayChangeCallback)(void *context, const int *updateRect);
 typedef unsigned int (*DisplayInfo2Callback)(void *context, const int *updateRect, const void *displayInfo2);
 typedef int (*VerifyCertificateCallbackEx)(void *context, const void *data, int size, const char *hostname, unsigned short port, unsigned int flags);
+
+#define CONNECTION_MODE_ARD 0x02
+
+#pragma pack(push, 1)
+typedef struct
+{
+	uint32_t displayId;
+	uint16_t width;
+	uint16_t height;
+} Display2;
+
+typedef struct
+{
+	uint16_t version;
+	uint16_t globalDisplayWidth;
+	uint16_t globalDisplayHeight;
+	uint16_t globalBackingWidth;
+	uint16_t globalBackingHeight;
+	int32_t displayId;
+	uint32_t displayFlags;
+	uint16_t numberOfDisplays;
+	Display2 displays[25];
+} DisplayInfo2;
+#pragma pack(pop)
 
 typedef struct
 {
@@ -89,6 +114,20 @@ static void GotFrameBufferUpdate(rfbClient *client, int x, int y, int width, int
 		ctx->onRegionUpdated(ctx, x, y, width, height);
 }
 
+/* Tells the caller the server's size: as one display of a DisplayInfo2 in Apple Remote Desktop mode. */
+static void NotifyDisplay(Context *ctx)
+{
+	rfbClient *client = ctx->client;
+	int rect[4] = { 0, 0, client->width, client->height };
+	if (ctx->connectionMode == CONNECTION_MODE_ARD && ctx->onDisplayInfo)
+	{
+		DisplayInfo2 info = { 2, client->width, client->height, client->width, client->height, 1, 0, 1, { { 1, client->width, client->height } } };
+		ctx->onDisplayInfo(ctx, rect, &info);
+	}
+	else if (ctx->onDisplayChange)
+		ctx->onDisplayChange(ctx, rect);
+}
+
 /* A new server size unbinds the display buffer: it was made for the old size. */
 static rfbBool AllocateFrameBuffer(rfbClient *client)
 {
@@ -99,11 +138,8 @@ static rfbBool AllocateFrameBuffer(rfbClient *client)
 	if (ctx->display)
 		ctx->staleDisplay = ctx->display;
 	ctx->display = NULL;
-	if (ctx->connected && ctx->onDisplayChange)
-	{
-		int rect[4] = { 0, 0, client->width, client->height };
-		ctx->onDisplayChange(ctx, rect);
-	}
+	if (ctx->connected)
+		NotifyDisplay(ctx);
 	return TRUE;
 }
 
@@ -180,6 +216,8 @@ int Connect(Context *ctx)
 		return -1;
 	}
 	ctx->connected = 1;
+	if (ctx->connectionMode == CONNECTION_MODE_ARD)
+		NotifyDisplay(ctx);
 	return ctx->cancelled ? -1 : 0;
 }
 

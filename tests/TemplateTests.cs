@@ -182,10 +182,10 @@ namespace Daldevel.RemoteDesktopManager.Tests
             Assert.Null(TemplateManager.CreateDefaultTypeTemplate(engine, ConnectionType.Putty, null, true, null));
             Assert.Equal(CredentialResolverConnectionType.Password, TemplateManager.CreateDefaultTypeTemplate(engine, CredentialResolverConnectionType.Password, null, false, null).Credentials.CredentialType);
 
-            Answer<ConnectionEditorDialog>(Gtk.ResponseType.Ok, d => d.Host.Text = "saved");
+            Answer<ConnectionEditorDialog>(Gtk.ResponseType.Ok, d => (d.Host.Text, d.UserName.Text) = ("saved", "ann"));
             Assert.True(TemplateManager.EditDefaultTypeTemplate("Putty", engine, null));
             var made = ConnectionManager.CreateConnectionInstance(engine, ConnectionType.Putty, true);
-            Assert.Equal((ConnectionType.Putty, "saved"), (made.ConnectionType, made.Host));
+            Assert.Equal((ConnectionType.Putty, "saved", "ann"), (made.ConnectionType, made.Host, made.HostUserName));
 
             // "<type>.rdt" when the type ID ends with the sub-template ID, else "<type>_<sub>.rdt".
             Assert.True(TemplateManager.HasDefaultTypeTemplate("Putty", "ty"));

@@ -26,7 +26,7 @@ namespace Daldevel.RemoteDesktopManager.UI
 
         public Gtk.Label AddText(string text)
         {
-            return AddRow(new Gtk.Label(text) { Xalign = 0, Selectable = true, LineWrap = true });
+            return AddRow(new Gtk.Label(text) { UseUnderline = false, Xalign = 0, Selectable = true, LineWrap = true });
         }
 
         public Gtk.CheckButton AddCheck(string label, bool active = false)
@@ -41,7 +41,7 @@ namespace Daldevel.RemoteDesktopManager.UI
         {
             if (label != null)
             {
-                ContentArea.PackStart(new Gtk.Label(label) { Xalign = 0 }, false, false, 0);
+                ContentArea.PackStart(new Gtk.Label(label) { UseUnderline = false, Xalign = 0 }, false, false, 0);
             }
 
             ContentArea.PackStart(widget, false, false, 0);

@@ -6,24 +6,28 @@ namespace Daldevel.RemoteDesktopManager.UI
 {
     /// <summary>
     /// Edits an entry's name, host and credentials. The credential type stays fixed when the
-    /// parameters say the type cannot change.
+    /// parameters say the type cannot change. A credential entry keeps its user, domain and
+    /// password in Credentials, any other entry in its host fields.
     /// </summary>
     public class ConnectionEditorDialog : BaseDialog
     {
         private readonly Connection connection;
+
+        private readonly bool isCredentialEntry;
 
         public ConnectionEditorDialog(IConnectionEditorParameters parameters)
             : base(UIResources.lblEditEntry)
         {
             connection = parameters.Connection;
             var credentials = connection.Credentials;
+            isCredentialEntry = connection.ConnectionType == ConnectionType.Credentials;
             EntryName = AddEntry(UIResources.lblName, connection.Name);
             Host = AddEntry(UIResources.lblHost, connection.Host);
             CredentialType = AddRow(CredentialTypeDialog.CreateTypeBox(credentials.CredentialType), UIResources.lblCredentialType);
             CredentialType.Sensitive = !(parameters is ConnectionEditorParameters p) || p.CanChangeType;
-            UserName = AddEntry(UIResources.lblUserName, credentials.UserName);
-            Domain = AddEntry(UIResources.lblDomain, credentials.Domain);
-            Password = AddEntry(UIResources.lblPassword, credentials.Password, true);
+            UserName = AddEntry(UIResources.lblUserName, isCredentialEntry ? credentials.UserName : connection.HostUserName);
+            Domain = AddEntry(UIResources.lblDomain, isCredentialEntry ? credentials.Domain : connection.HostDomain);
+            Password = AddEntry(UIResources.lblPassword, isCredentialEntry ? credentials.Password : connection.HostPassword, true);
         }
 
         public Gtk.Entry EntryName { get; }
@@ -47,9 +51,19 @@ namespace Daldevel.RemoteDesktopManager.UI
             var credentials = connection.Credentials;
             connection.Name = EntryName.Text;
             connection.Host = Host.Text;
-            credentials.UserName = UserName.Text;
-            credentials.Domain = Domain.Text;
-            credentials.Password = Password.Text;
+            if (isCredentialEntry)
+            {
+                credentials.UserName = UserName.Text;
+                credentials.Domain = Domain.Text;
+                credentials.Password = Password.Text;
+            }
+            else
+            {
+                connection.HostUserName = UserName.Text;
+                connection.HostDomain = Domain.Text;
+                connection.HostPassword = Password.Text;
+            }
+
             var descriptor = CredentialTypeDialog.GetSelected(CredentialType);
             if (descriptor != null && descriptor.ConnectionType != credentials.CredentialType)
             {

@@ -16,7 +16,7 @@ namespace Daldevel.RemoteDesktopManager.Tests
             TestEnvironment.Reset();
         }
 
-        private class TypedDataSource : LocalDataSource
+        internal class TypedDataSource : LocalDataSource
         {
             public DataSourceType Type { get; set; }
 

@@ -85,15 +85,17 @@ namespace Daldevel.RemoteDesktopManager.Tests
         }
 
         [Fact]
-        public void KeychainPromptsOnceThenUsesTheCachedPassword()
+        public void KeychainPromptsUntilThePasswordOpensItThenUsesTheCachedPassword()
         {
             var database = Keychain();
+            Prompt("wrong");
             Prompt("master");
 
+            Assert.Null(OnePasswordManager.GetKeyChain(null, database));
             Assert.NotNull(OnePasswordManager.GetKeyChain(null, database));
             Assert.True(OnePasswordManager.HasDatabasePassword(database));
             Assert.Equal("Switch", OnePasswordManager.GetKeyChain(null, database).Items[1].Title);
-            Assert.Single(shown);
+            Assert.Equal(2, shown.Count);
         }
 
         [Fact]
@@ -110,9 +112,9 @@ namespace Daldevel.RemoteDesktopManager.Tests
 
             Assert.Equal("root", OnePasswordManager.SelectOnePasswordEntry(null, credentials).UserName);
 
-            // A cancelled choice finds no entry.
+            // A cancelled choice gives no entry and no message.
             Assert.Null(OnePasswordManager.SelectOnePasswordEntry(null, credentials));
-            Assert.Equal(MsgResources.UnableToLoadOnePasswordEntryHasItBeenDeleted, shown.Last());
+            Assert.DoesNotContain(MsgResources.UnableToLoadOnePasswordEntryHasItBeenDeleted, shown);
 
             credentials.OnePasswordDatabase = Path.Combine(folder, "missing");
             Assert.Null(OnePasswordManager.SelectOnePasswordEntry(null, credentials));

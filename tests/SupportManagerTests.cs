@@ -1,3 +1,4 @@
+using System;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services;
@@ -24,6 +25,10 @@ namespace Daldevel.RemoteDesktopManager.Tests
             Assert.False(SupportManager.IsAddSupport(unlisted));
             Assert.False(SupportManager.IsSupported(unlisted));
             Assert.False(SupportManager.IsSupported(null));
+
+            // An add-on is allowed by its GUID in the add-on table.
+            Assert.True(SupportManager.IsAddSupport(new ConnectionTypeDescriptor(ConnectionType.AddOn, "B87D1714-486A-43B5-BB5A-D5A432E5DEB5")));
+            Assert.False(SupportManager.IsSupported(new ConnectionTypeDescriptor(ConnectionType.AddOn, Guid.NewGuid().ToString())));
         }
 
         [Fact]

@@ -97,7 +97,7 @@ namespace Daldevel.RemoteDesktopManager.Tests
             engine.Context.User.CurrentLoggedUserName = "ann";
             engine.Context.Role.UserRoles["ann"] = new[] { "ops" };
 
-            Assert.Equal(new[] { "Zeta", "alpha", "none", "ops", "putty" }, Names(TemplateManager.GetTemplatesWithPermission(engine, SecurityRoleRight.View)));
+            Assert.Equal(new[] { "Zeta", "alpha", "none", "ops" }, Names(TemplateManager.GetTemplatesWithPermission(engine, SecurityRoleRight.View)));
             Assert.Equal(new[] { "alpha", "none", "ops" }, Names(TemplateManager.GetAddTemplates(engine, new Connection())));
         }
 
@@ -145,6 +145,10 @@ namespace Daldevel.RemoteDesktopManager.Tests
             Assert.Equal(("srv01-adm:3390", 3390), (custom.HostFull, custom.HostPort));
             var inHostFull = Apply(new Connection { HostFull = "srv02:2222", HostPort = 22 }, "$HOST$:3389");
             Assert.Equal(("srv02:2222", 2222), (inHostFull.HostFull, inHostFull.HostPort));
+            // Without the host, a custom port that is no number keeps the source's port.
+            var portOnly = new Connection();
+            TemplateManager.ApplySpecificSettingsToTemplate(engine, portOnly, new Connection { CustomPort = "none", HostPort = 3390 }, applyHost: false);
+            Assert.Equal(3390, portOnly.HostPort);
             var management = new Connection { Host = "srv03" };
             management.MetaInformation.ServerRemoteManagementUrl = "https://idrac.corp:8443/ui";
             Assert.Equal("idrac.corp", Apply(management, "$REMOTE_MANAGEMENT_SERVER_HOST$").HostFull);
@@ -198,10 +202,21 @@ namespace Daldevel.RemoteDesktopManager.Tests
         public void TemplatesAreChosenThroughTheDialog()
         {
             Choose(1);
-            Assert.Equal(shared.ID, TemplateManager.SelectAddEntryTemplate(engine).ID);
+            var added = TemplateManager.SelectAddEntryTemplate(engine);
+            Assert.Equal(shared.IDString, added.TemplateSourceID);
+            Assert.NotEqual(shared.ID, added.ID);
+
+            // A data source that allows no local templates offers the shared ones alone.
+            var enterprise = new ConnectionEngine(new DataSourceTests.TypedDataSource { Type = DataSourceType.SQLServer });
+            enterprise.Context.DataSourceSettings.AllowLocalTemplates = false;
+            Choose(0);
+            Assert.Equal(shared.IDString, TemplateManager.SelectAddEntryTemplate(enterprise).TemplateSourceID);
 
             Choose(0);
             Assert.Equal(shared.IDString, TemplateManager.SelectHostConnectorTemplate(engine, null, false).TemplateSourceID);
+            // Allowing local templates adds no default-template answer.
+            Answer<ChoiceDialog>(Gtk.ResponseType.No);
+            Assert.Null(TemplateManager.SelectHostConnectorTemplate(engine, null, true));
             Choose(0);
             Assert.Equal(local.IDString, TemplateManager.SelectHostConnectorTemplate(engine, new[] { shared.ID, Guid.NewGuid(), local.ID }, false).TemplateSourceID);
 

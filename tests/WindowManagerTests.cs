@@ -32,10 +32,11 @@ namespace Daldevel.RemoteDesktopManager.Tests
 
                 Assert.True(WindowManager.IsSupported());
                 var ids = new int[0];
-                Pump(() => (ids = WindowManager.FindWindowsByTitle(title)).Any(id => id != 0));
-                Assert.Contains(ids, id => id != 0);
+                Pump(() => (ids = WindowManager.FindWindowsByTitle(title)).Any());
+                Assert.DoesNotContain(0, ids);
+                Assert.Empty(WindowManager.FindWindowsByTitle(Guid.NewGuid().ToString("N")));
 
-                WindowManager.FocusWindow(ids.First(id => id != 0));
+                WindowManager.FocusWindow(ids[0]);
                 Pump(() => window.HasToplevelFocus);
                 Assert.True(window.HasToplevelFocus);
 

@@ -18,7 +18,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         static readonly string encryptionKey = "OBFUSCATION_KEY_PLACEHOLDER";
         /// <summary>
         /// Static for the process lifetime, keyed by the database name exactly as passed in.
-        /// Entries are replaced but never removed here.
+        /// Entries are replaced, and a prompted passphrase that does not open the keychain is
+        /// removed again.
         /// </summary>
         private static readonly Dictionary<string, System.Security.SecureString> OnePasswordCredentialCache = new Dictionary<string, System.Security.SecureString>();
 
@@ -118,7 +119,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 if (user.Canceled)
                     return null;
 
-                // The passphrase is cached before the keychain is opened.
+                // The passphrase is cached before the keychain is opened, and dropped again when
+                // it does not open it, so the next call prompts anew.
                 AddDatabasePassword(databaseName, StringUtils.ToSecureString(user.Passphrase));
 
                 try
@@ -127,6 +129,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 }
                 catch (ArgumentException ex)
                 {
+                    OnePasswordCredentialCache.Remove(databaseName);
                     LogManager.LogSilentError(ex, true);
                 }
             }
@@ -260,7 +263,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             public string ProvideDuoPasscode(PasswordManagerAccess.Duo.DuoDevice dvice)
             {
-                return ProvideTwoFactor(false, PasswordManagerAccessTwoFactorMode.Duo).Code;
+                return ProvideTwoFactor(false, PasswordManagerAccessTwoFactorMode.Duo)?.Code;
             }
 
             /// <summary>
@@ -408,13 +411,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return null;
             }
 
-            // Canceling the picker leaves uuid empty, and the lookup below still runs with it.
+            // Canceling the picker returns null without a lookup.
             var uuid = string.Empty;
 
             var selectedDatabaseEntry = UIService.ShowSelectOnePasswordEntry(engine, credentialConnection);
 
-            if(!selectedDatabaseEntry.Canceled)
-                uuid = selectedDatabaseEntry.UuId;
+            if (selectedDatabaseEntry.Canceled)
+                return null;
+
+            uuid = selectedDatabaseEntry.UuId;
 
             if (!keychain.TryGetItem(uuid, out OnePasswordManagement.KeychainItem passwordDatabaseEntry))
             {

@@ -42,19 +42,25 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// Offers shared and local templates. It returns the instance held in the template lists,
-        /// without passing it through Copy or SetTemplateSourceID.
+        /// Offers the given templates, else the shared ones and, when allowed, the local ones. It
+        /// returns a copy of the chosen template that has passed through SetTemplateSourceID.
         /// </summary>
         private static Connection SelectTemplate(ConnectionEngine engine, bool keepId, Connection[] templates,
             bool allowLocalTemplates, bool isOpenWithParameters = false)
         {
             EngineCurrencyManager.AssertNotNull(ref engine, true);
 
-            var selectTemplate = UIService.ShowSelectTemplate(engine, TemplateManager.Templates(engine, false).ToArray(), true, false, true);
+            var selectTemplate = UIService.ShowSelectTemplate(engine, templates ?? TemplateManager.Templates(engine, !allowLocalTemplates).ToArray(), true, false, isOpenWithParameters);
 
             if (selectTemplate.Result == DialogResult.OK)
             {
-                return TemplateManager.FindTemplate(engine, selectTemplate.TemplateId, false);
+                var connection = TemplateManager.FindTemplate(engine, selectTemplate.TemplateId, false)?.Copy(null);
+                if (connection != null)
+                {
+                    SetTemplateSourceID(connection, !keepId);
+                }
+
+                return connection;
             }
 
             return null;
@@ -171,8 +177,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (sourceTemplate != null)
             {
                 // A custom port wins over the host text. Variables are expanded first and the
-                // result is parsed. If parsing fails, TryParse leaves port at 0, and the host
-                // branch below ignores 0.
+                // result is parsed. If parsing fails, TryParse leaves port at 0, and both port
+                // branches below ignore 0.
                 if (!string.IsNullOrEmpty(sourceTemplate.CustomPort))
                 {
                     Int32.TryParse(VariableManager.ReplaceVariables(engine, sourceTemplate.CustomPort, sourceTemplate, 0), out port);
@@ -292,7 +298,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             else
             {
                 //Use the destination host as template, so we still need to update the port if no host is used
-                if (destination.ConnectionType != ConnectionType.HostEntry && applyPort && port >= 0)
+                if (destination.ConnectionType != ConnectionType.HostEntry && applyPort && port > 0)
                 {
                     destination.HostPort = port;
                 }
@@ -1203,8 +1209,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             foreach (var template in templates)
             {
                 var permission = template.Template.GetPermissions(right);
-                // Custom overrides need one of the listed roles. None and Admin overrides are
-                // shown to everyone, and any other override value hides the template.
+                // Custom overrides need one of the listed roles. None overrides are shown to
+                // everyone, and any other override value, Admin among them, hides the template.
                 switch (permission.Override)
                 {
                     case SecurityRoleOverride.Custom:
@@ -1216,7 +1222,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                         break;
                     case SecurityRoleOverride.None:
-                    case SecurityRoleOverride.Admin:
                         completeVisibility.Add(template);
                         break;
                 }
@@ -1679,7 +1684,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 return SelectTemplate(engine, false, GetTemplatesWithPermission(engine, SecurityRoleRight.View, true)
                     ?.Where(t => t.Template.UseInHostEntry && ConnectionDefinitionManager.IsSessionType(t, false)).ToArray(),
-                    allowLocalTemplates);
+                    allowLocalTemplates, false);
             }
 
             var templates = new SortableBindingList<Connection>();

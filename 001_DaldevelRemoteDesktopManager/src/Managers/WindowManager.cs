@@ -42,10 +42,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             foreach (string l in output)
             {
-                // A piece that does not parse, such as an empty one, is still added, as 0.
-                int.TryParse(l, out int w);
-
-                windows.Add(w);
+                // A piece that does not parse, such as the empty one after the last newline, is
+                // skipped.
+                if (int.TryParse(l, out int w))
+                {
+                    windows.Add(w);
+                }
             }
 
             return windows.ToArray();
@@ -114,7 +116,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         private static string RunXdotool(string command, string arguments = null)
         {
-            Process xdotool = Process.Start(new ProcessStartInfo("xdotool")
+            using Process xdotool = Process.Start(new ProcessStartInfo("xdotool")
             {
                 UseShellExecute = false,
                 Arguments = command + " " + (arguments ?? string.Empty),

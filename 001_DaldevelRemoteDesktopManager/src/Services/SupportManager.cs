@@ -111,6 +111,11 @@ namespace Daldevel.RemoteDesktopManager.Services
             SupportManager.supportedDescriptor = new Dictionary<System.Object, SupportedAction>
         {
             {
+                ConnectionType.AddOn,
+                SupportedAction.AddEdit
+            },
+
+            {
                 ConnectionType.AzureActiveDirectory,
                 SupportedAction.AddEdit
             },

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -50,9 +51,10 @@ namespace Daldevel.NativeSessions
 		/// <summary>
 		/// Maps each native context to its session so the static callbacks can find the instance.
 		/// Entries are added in Connect and removed when the connection fails or the update loop
-		/// ends. Callbacks for an unknown context do nothing.
+		/// ends. Callbacks for an unknown context do nothing. The map is concurrent, because each
+		/// session connects, runs its callbacks and ends on threads of its own.
 		/// </summary>
-		private static readonly Dictionary<IntPtr, VNCSession> SessionsByContext = new Dictionary<IntPtr, VNCSession>();
+		private static readonly IDictionary<IntPtr, VNCSession> SessionsByContext = new ConcurrentDictionary<IntPtr, VNCSession>();
 		private IntPtr Context { get; set; }
 		/// <summary>
 		/// These fields keep the delegates passed to native code reachable, so the garbage
@@ -330,8 +332,8 @@ namespace Daldevel.NativeSessions
 		}
 
 		/// <summary>
-		/// Reallocates the buffer at the new server size before notifying, so handlers see a buffer
-		/// that matches the size they receive.
+		/// Reallocates the buffer at the new server size, freeing the old one, before notifying, so
+		/// handlers see a buffer that matches the size they receive.
 		/// </summary>
 		private static void VncDisplayChangeCallback(IntPtr context, IntPtr updateRect)
 		{
@@ -341,7 +343,9 @@ namespace Daldevel.NativeSessions
 			var session = SessionsByContext[context];
 			session.Width = (int)NativeVnc.GetServerWidth(session.Context);
 			session.Height = (int)NativeVnc.GetServerHeight(session.Context);
+			var oldBuffer = session.MemoryBuffer;
 			session.MemoryBuffer = UnmanagedMemoryBuffer.NewInstance(session.Width * session.Height * 4);
+			oldBuffer?.Dispose();
 
 			session.DesktopSizeChanged?.Invoke(session.Width, session.Height);
 		}
@@ -387,7 +391,9 @@ namespace Daldevel.NativeSessions
 
 					session.Width = (int)NativeVnc.GetServerWidth(session.Context);
 					session.Height = (int)NativeVnc.GetServerHeight(session.Context);
+					var oldBuffer = session.MemoryBuffer;
 					session.MemoryBuffer = UnmanagedMemoryBuffer.NewInstance(session.Width * session.Height * 4);
+					oldBuffer.Dispose();
 
 					session.DesktopSizeChanged?.Invoke(session.Width, session.Height);
 				}

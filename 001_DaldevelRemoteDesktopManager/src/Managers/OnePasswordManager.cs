@@ -411,15 +411,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return null;
             }
 
-            // Canceling the picker returns null without a lookup.
-            var uuid = string.Empty;
-
             var selectedDatabaseEntry = UIService.ShowSelectOnePasswordEntry(engine, credentialConnection);
 
+            // Canceling the picker returns null without a lookup.
             if (selectedDatabaseEntry.Canceled)
                 return null;
 
-            uuid = selectedDatabaseEntry.UuId;
+            var uuid = selectedDatabaseEntry.UuId;
 
             if (!keychain.TryGetItem(uuid, out OnePasswordManagement.KeychainItem passwordDatabaseEntry))
             {

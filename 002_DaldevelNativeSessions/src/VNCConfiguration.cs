@@ -25,9 +25,9 @@ namespace Daldevel.NativeSessions
 		public bool ViewOnly { get; set; }
 		public bool DisableClipboard { get; set; }
 
-		public uint AltKeyReplacement { get; set; } = 65513;
-		public uint CtrlKeyReplacement { get; set; } = 65507;
-		public uint ShiftKeyReplacement { get; set; } = 65505;
-		public uint WindowsKeyReplacement { get; set; } = 65515;
+		public uint AltKeyReplacement { get; set; } = (uint)Gdk.Key.Alt_L;
+		public uint CtrlKeyReplacement { get; set; } = (uint)Gdk.Key.Control_L;
+		public uint ShiftKeyReplacement { get; set; } = (uint)Gdk.Key.Shift_L;
+		public uint WindowsKeyReplacement { get; set; } = (uint)Gdk.Key.Super_L;
 	}
 }

@@ -215,16 +215,16 @@ namespace Daldevel.NativeSessions
 			// keys. All other keysyms pass through unchanged.
 			switch (keysym)
 			{
-				case 65513:
+				case (uint)Gdk.Key.Alt_L:
 					newKeyValue = Configuration.AltKeyReplacement;
 					break;
-				case 65507:
+				case (uint)Gdk.Key.Control_L:
 					newKeyValue = Configuration.CtrlKeyReplacement;
 					break;
-				case 65505:
+				case (uint)Gdk.Key.Shift_L:
 					newKeyValue = Configuration.ShiftKeyReplacement;
 					break;
-				case 65515:
+				case (uint)Gdk.Key.Super_L:
 					newKeyValue = Configuration.WindowsKeyReplacement;
 					break;
 				default:

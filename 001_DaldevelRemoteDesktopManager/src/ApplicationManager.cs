@@ -257,24 +257,24 @@ namespace Daldevel.RemoteDesktopManager
                 chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
             }
 
-            var sb = string.Empty;
+            var report = string.Empty;
             
             foreach (var certificate in certificates)
             {
-                var line = Environment.NewLine;
-                sb += "================================================" + line;
-                sb += "==============CERTIFICATE  DIAGNOSTIC FOR " + certificate.GetNameInfo(X509NameType.SimpleName, false) + " =================" + line;
-                sb += "ISSUED TO : " + certificate.GetNameInfo(X509NameType.SimpleName, false) + line;
-                sb += "ISSUER : " + certificate.Issuer + string.Empty + line;
-                sb += "EXPIRATION : " + certificate.GetExpirationDateString() + line;
-                sb += "THUMBPRINT : " + certificate.Thumbprint + line;
-                sb += "REVOCATION MODE : " + chain.ChainPolicy.RevocationMode.ToString() + line;
-                sb += "REVOCATION FLAG : " + chain.ChainPolicy.RevocationFlag.ToString() + line;
+                var newLine = Environment.NewLine;
+                report += "================================================" + newLine;
+                report += "==============CERTIFICATE  DIAGNOSTIC FOR " + certificate.GetNameInfo(X509NameType.SimpleName, false) + " =================" + newLine;
+                report += "ISSUED TO : " + certificate.GetNameInfo(X509NameType.SimpleName, false) + newLine;
+                report += "ISSUER : " + certificate.Issuer + newLine;
+                report += "EXPIRATION : " + certificate.GetExpirationDateString() + newLine;
+                report += "THUMBPRINT : " + certificate.Thumbprint + newLine;
+                report += "REVOCATION MODE : " + chain.ChainPolicy.RevocationMode.ToString() + newLine;
+                report += "REVOCATION FLAG : " + chain.ChainPolicy.RevocationFlag.ToString() + newLine;
                 // The chain is rebuilt for each certificate, so the elements below belong to this
                 // one.
-                sb += "CERTIFICATE VALID : " + chain.Build(certificate).ToString() + line;
-                sb += "CERTIFICATE CHAIN :" + line;
-                sb += line;
+                report += "CERTIFICATE VALID : " + chain.Build(certificate).ToString() + newLine;
+                report += "CERTIFICATE CHAIN :" + newLine;
+                report += newLine;
                 // Element 0 is labelled leaf and the last one root. A one-element chain prints
                 // only as leaf, and the root line carries no status.
                 for (int i = 0; i < chain.ChainElements.Count; i++)
@@ -288,12 +288,12 @@ namespace Daldevel.RemoteDesktopManager
                     }
                     if (i == 0)
                     {
-                        sb += "[LEAF] - " + validState + " - " + element.Certificate.Subject + line;
+                        report += "[LEAF] - " + validState + " - " + element.Certificate.Subject + newLine;
                         if (!isValid)
                         {
                             foreach (X509ChainStatus status in element.ChainElementStatus)
                             {
-                                sb += "Certificate status : " + status.Status.ToString() + "," + status.StatusInformation;
+                                report += "Certificate status : " + status.Status.ToString() + "," + status.StatusInformation;
                             }
                         }
                     }
@@ -301,29 +301,29 @@ namespace Daldevel.RemoteDesktopManager
                     {
                         if (i == (chain.ChainElements.Count - 1))
                         {
-                            sb += "[Root] - " + element.Certificate.Subject + line;
+                            report += "[Root] - " + element.Certificate.Subject + newLine;
                         }
                         else
                         {
-                            sb += "[Intermediate] - " + validState + " - " + element.Certificate.Subject + line;
+                            report += "[Intermediate] - " + validState + " - " + element.Certificate.Subject + newLine;
                             if (!isValid)
                             {
                                 foreach (X509ChainStatus status in element.ChainElementStatus)
                                 {
-                                    sb += "Certificate status : " + status.Status.ToString() + "," + status.StatusInformation;
+                                    report += "Certificate status : " + status.Status.ToString() + "," + status.StatusInformation;
                                 }
                             }
                         }
                     }
                 }
-                sb += "TIME ISO-8601 UTC: " + DateTime.UtcNow.ToString("o") + line;
+                report += "TIME ISO-8601 UTC: " + DateTime.UtcNow.ToString("o") + newLine;
 
-                sb += "=================DIAGNOSE OUTPUT===================" + line;
-                sb += DiagnoseCertificateInternal(certificate);
-                sb += "=================DIAGNOSE END FOR " + certificate.GetNameInfo(X509NameType.SimpleName, false) + "===================" + line;
+                report += "=================DIAGNOSE OUTPUT===================" + newLine;
+                report += DiagnoseCertificateInternal(certificate);
+                report += "=================DIAGNOSE END FOR " + certificate.GetNameInfo(X509NameType.SimpleName, false) + "===================" + newLine;
             }
 
-            return sb;
+            return report;
         }
 
         /// <summary>
@@ -342,19 +342,19 @@ namespace Daldevel.RemoteDesktopManager
             try
             {
                 //First verify
-                string pendingCertificatePath = Path.GetTempFileName();
-                File.WriteAllBytes(pendingCertificatePath, certificate.Export(X509ContentType.Cert));
+                string tempCertificatePath = Path.GetTempFileName();
+                File.WriteAllBytes(tempCertificatePath, certificate.Export(X509ContentType.Cert));
                 Process certutilsProcess = new Process();
                 certutilsProcess.StartInfo.UseShellExecute = false;
                 certutilsProcess.StartInfo.RedirectStandardOutput = true;
                 certutilsProcess.StartInfo.CreateNoWindow = true;
                 certutilsProcess.StartInfo.FileName = "certutil.exe";
-                certutilsProcess.StartInfo.Arguments = "-verify " + pendingCertificatePath;
+                certutilsProcess.StartInfo.Arguments = "-verify " + tempCertificatePath;
                 certutilsProcess.Start();
                 //Capture the result of the command
                 string output = certutilsProcess.StandardOutput.ReadToEnd();
                 certutilsProcess.WaitForExit();
-                File.Delete(pendingCertificatePath);
+                File.Delete(tempCertificatePath);
                 return output;
             }
             catch (Exception ex)
@@ -652,14 +652,12 @@ namespace Daldevel.RemoteDesktopManager
                 CertificateManager.InstallCertificate(cert, StoreName.My, StoreLocation.CurrentUser);
             }
 
-            var allow = result == DialogResult.Yes || result == DialogResult.OK ? true : false;
+            var allow = result == DialogResult.Yes || result == DialogResult.OK;
 
             if (allow && !CertificateManager.FindCertificateHostPair(hostname, cert))
             {
                 CertificateManager.AddHostCertificatePair(hostname, cert);
             }
-
-            allow = result == DialogResult.Yes || result == DialogResult.OK ? true : false;
 
             return allow;
         }

@@ -90,19 +90,19 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             EngineCurrencyManager.AssertNotNull(ref engine, true);
 
-            var templateTemp = new SortableBindingList<Connection>();
+            var templates = new SortableBindingList<Connection>();
 
             // Shared templates are added before local ones.
-            templateTemp.AddRange(engine.Templates);
+            templates.AddRange(engine.Templates);
             if (!sharedOnly)
             {
-                templateTemp.AddRange(LocalTemplates);
+                templates.AddRange(LocalTemplates);
             }
 
 
             // Templates are ordered by template name, ordinal and case-sensitive, so "Zeta" sorts
             // before "alpha". Null or empty names sort first.
-            templateTemp.Sort(
+            templates.Sort(
                 delegate(Connection aConnection1, Connection aConnection2)
                 {
                     return
@@ -110,7 +110,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                             StringComparison.Ordinal);
                 });
 
-            return templateTemp;
+            return templates;
         }
 
         public static AddEntryMode AddEntryMode(ConnectionEngine engine)
@@ -158,40 +158,40 @@ namespace Daldevel.RemoteDesktopManager.Managers
             destination.ParentID = source.ParentID;
             destination.RepositoryID = source.RepositoryID;
 
-            Connection sourceTemplate = null;
+            Connection portSourceEntry = null;
             // PortSource picks which entry supplies the port. UseSourcePort reads the source,
             // UseTemplatePort reads the destination itself, and UseDestinationPort leaves
-            // sourceTemplate null, so port stays -1 and nothing below treats it as a port.
+            // portSourceEntry null, so port stays -1 and nothing below treats it as a port.
             switch (destination.Template.PortSource)
             {
                 case TemplatePortSource.UseSourcePort:
-                    sourceTemplate = source;
+                    portSourceEntry = source;
                     break;
                 case TemplatePortSource.UseTemplatePort:
-                    sourceTemplate = destination;
+                    portSourceEntry = destination;
                     break;
             }
 
             int port = -1;
 
-            if (sourceTemplate != null)
+            if (portSourceEntry != null)
             {
                 // A custom port wins over the host text. Variables are expanded first and the
                 // result is parsed. If parsing fails, TryParse leaves port at 0, and both port
                 // branches below ignore 0.
-                if (!string.IsNullOrEmpty(sourceTemplate.CustomPort))
+                if (!string.IsNullOrEmpty(portSourceEntry.CustomPort))
                 {
-                    Int32.TryParse(VariableManager.ReplaceVariables(engine, sourceTemplate.CustomPort, sourceTemplate, 0), out port);
+                    Int32.TryParse(VariableManager.ReplaceVariables(engine, portSourceEntry.CustomPort, portSourceEntry, 0), out port);
                 }
                 else
                 {
-                    port = sourceTemplate.HostPort;
+                    port = portSourceEntry.HostPort;
                     // A port written into HostFull overrides HostPort. For example, "srv01:3390"
                     // gives 3390. Everything after the last colon is parsed, and a failed parse
                     // sets port to 0 rather than keeping HostPort.
-                    if (sourceTemplate.HostFull.Contains(":"))
+                    if (portSourceEntry.HostFull.Contains(":"))
                     {
-                        Int32.TryParse(sourceTemplate.HostFull.Substring(sourceTemplate.HostFull.LastIndexOf(':') + 1),
+                        Int32.TryParse(portSourceEntry.HostFull.Substring(portSourceEntry.HostFull.LastIndexOf(':') + 1),
                             out port);
                     }
                 }
@@ -434,10 +434,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 // Even when the information is not applied, the source's password history is
                 // carried over. If the history list is null, the destination's history stays as it
                 // was.
-                var sourceInfo = source.MetaInformation.ClonePasswordHistoryList();
-                if (sourceInfo != null)
+                var sourcePasswordHistory = source.MetaInformation.ClonePasswordHistoryList();
+                if (sourcePasswordHistory != null)
                 {
-                    destination.MetaInformation.PasswordHistory = sourceInfo.ToArray();
+                    destination.MetaInformation.PasswordHistory = sourcePasswordHistory.ToArray();
                 }
 
                 destination.MetaInformation.SafePasswordHistory = source.MetaInformation.SafePasswordHistory;
@@ -616,14 +616,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static Connection CreateFromTemplate(ConnectionEngine engine, string id, bool allowEmpty = true,
             ConnectionType defaultType = ConnectionType.RDPConfigured)
         {
-            var t = FindTemplate(engine, id);
+            var template = FindTemplate(engine, id);
             EngineCurrencyManager.AssertNotNull(ref engine, true);
 
             // An unknown or empty ID gives null, unless allowEmpty is false. In that case a new
             // entry of defaultType is returned instead.
-            if (t == null)
+            if (template == null)
             {
-                if (allowEmpty == false)
+                if (!allowEmpty)
                 {
                     return ConnectionManager.CreateConnectionInstance(engine, defaultType, true, true);
                 }
@@ -633,20 +633,20 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             // Template groups are instantiated only when FailOnTemplateGroup is set. Otherwise the
             // group is copied as one ordinary entry further down.
-            if (FailOnTemplateGroup && t.IsTemplateGroup)
+            if (FailOnTemplateGroup && template.IsTemplateGroup)
             {
-                var templateGroupConnections = t.TemplateGroup.Select(c => c.Copy(null)).ToArray();
+                var templateGroupConnections = template.TemplateGroup.Select(c => c.Copy(null)).ToArray();
 
-                var sortedConnections = templateGroupConnections.Where(c => !c.IsSubConnection && c.ConnectionType != ConnectionType.Group).ToArray();
+                var topLevelConnections = templateGroupConnections.Where(c => !c.IsSubConnection && c.ConnectionType != ConnectionType.Group).ToArray();
 
                 var subConnections = templateGroupConnections.Where(c => c.IsSubConnection).ToArray();
 
                 // Only one shape is accepted: exactly one top-level entry that is not a group,
                 // with every other member a sub-connection. Any other shape, including any member
                 // of type Group, throws.
-                if (!templateGroupConnections.Except(sortedConnections).Except(subConnections).Any() && sortedConnections.Length == 1)
+                if (!templateGroupConnections.Except(topLevelConnections).Except(subConnections).Any() && topLevelConnections.Length == 1)
                 {
-                    var parent = sortedConnections.First();
+                    var parent = topLevelConnections.First();
                     // Each sub-connection is detached from its stored parent ID and attached under
                     // the single top-level entry. That entry is then initialized as the instance.
                     subConnections.ForEach(s =>
@@ -665,7 +665,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 }
             }
 
-            var connection = t.Copy(null);
+            var connection = template.Copy(null);
 
             TemplateManager.InitializeTemplateInstance(engine, connection);
 
@@ -694,10 +694,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // that supports stored credentials but returns null falls through to the file.
             if (engine?.DataSource.SupportMyCredentialsStoredInDatabase == true)
             {
-                var myDefaultCredentialsCredentials = engine.DataSource.GetMyPersonalCredentials();
-                if (myDefaultCredentialsCredentials != null)
+                var storedCredentials = engine.DataSource.GetMyPersonalCredentials();
+                if (storedCredentials != null)
                 {
-                    return myDefaultCredentialsCredentials;
+                    return storedCredentials;
                 }
             }
 
@@ -721,29 +721,29 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
             else
             {
-                var message = File.ReadAllText(filename);
+                var content = File.ReadAllText(filename);
                 try
                 {
                     // The current format is tried first with the master key. A crypto failure
                     // falls back to the older Unprotect format. If the result is empty, the raw
                     // file text is kept and parsed as is.
-                    var decryptedText = Cryptography.Managed.DecryptWithKeyAsUtf8String(message, UnsafeAdvancedEncryptionManager.Masterkey);
+                    var decryptedText = Cryptography.Managed.DecryptWithKeyAsUtf8String(content, UnsafeAdvancedEncryptionManager.Masterkey);
                     if (!string.IsNullOrEmpty(decryptedText))
                     {
-                        message = decryptedText;
+                        content = decryptedText;
                     }
                 }
-                catch (DaldevelCryptoException cryptoException)
+                catch (DaldevelCryptoException)
                 {
                     try
                     {
-                        var unprotectResult = ImportExportHelper.Unprotect(message, Cryptography.Utils.EncodeToBase64String(UnsafeAdvancedEncryptionManager.Masterkey));
+                        var unprotectResult = ImportExportHelper.Unprotect(content, Cryptography.Utils.EncodeToBase64String(UnsafeAdvancedEncryptionManager.Masterkey));
                         if (unprotectResult != null)
                         {
                             var deprecatedDecryptedText = unprotectResult.Data;
                             if (!string.IsNullOrEmpty(deprecatedDecryptedText))
                             {
-                                message = deprecatedDecryptedText;
+                                content = deprecatedDecryptedText;
                             }
                         }
                     }
@@ -761,7 +761,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 Connection[] templates = null;
                 try
                 {
-                    templates = SerializationManager.LoadObjectFromString(message, typeof(Connection[]))
+                    templates = SerializationManager.LoadObjectFromString(content, typeof(Connection[]))
                         as Connection[];
                 }
                 catch (Exception ex)
@@ -821,10 +821,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             if (engine.DataSource.SupportMyCredentialsStoredInDatabase)
             {
-                var myDefaultCredentialsCredentials = engine.DataSource.GetMyPersonalPrivateKey();
-                if (myDefaultCredentialsCredentials != null)
+                var storedPrivateKey = engine.DataSource.GetMyPersonalPrivateKey();
+                if (storedPrivateKey != null)
                 {
-                    return myDefaultCredentialsCredentials;
+                    return storedPrivateKey;
                 }
             }
 
@@ -841,27 +841,27 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
             else
             {
-                var message = File.ReadAllText(filename);
+                var content = File.ReadAllText(filename);
 
                 try
                 {
-                    var decryptedText = Cryptography.Managed.DecryptWithKeyAsUtf8String(message, UnsafeAdvancedEncryptionManager.Masterkey);
+                    var decryptedText = Cryptography.Managed.DecryptWithKeyAsUtf8String(content, UnsafeAdvancedEncryptionManager.Masterkey);
                     if (!string.IsNullOrEmpty(decryptedText))
                     {
-                        message = decryptedText;
+                        content = decryptedText;
                     }
                 }
-                catch (DaldevelCryptoException cryptoException)
+                catch (DaldevelCryptoException)
                 {
                     try
                     {
-                        var unprotectResult = ImportExportHelper.Unprotect(message, Cryptography.Utils.EncodeToBase64String(UnsafeAdvancedEncryptionManager.Masterkey));
+                        var unprotectResult = ImportExportHelper.Unprotect(content, Cryptography.Utils.EncodeToBase64String(UnsafeAdvancedEncryptionManager.Masterkey));
                         if (unprotectResult != null)
                         {
                             var deprecatedDecryptedText = unprotectResult.Data;
                             if (!string.IsNullOrEmpty(deprecatedDecryptedText))
                             {
-                                message = deprecatedDecryptedText;
+                                content = deprecatedDecryptedText;
                             }
                         }
                     }
@@ -880,7 +880,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 Connection[] templates = null;
                 try
                 {
-                    templates = SerializationManager.LoadObjectFromString(message, typeof(Connection[]))
+                    templates = SerializationManager.LoadObjectFromString(content, typeof(Connection[]))
                         as Connection[];
                 }
                 catch (Exception ex)
@@ -949,26 +949,26 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
             else
             {
-                var message = File.ReadAllText(filename);
+                var content = File.ReadAllText(filename);
                 try
                 {
-                    var decryptedText = Cryptography.Managed.DecryptWithKeyAsUtf8String(message, UnsafeAdvancedEncryptionManager.Masterkey);
+                    var decryptedText = Cryptography.Managed.DecryptWithKeyAsUtf8String(content, UnsafeAdvancedEncryptionManager.Masterkey);
                     if (!string.IsNullOrEmpty(decryptedText))
                     {
-                        message = decryptedText;
+                        content = decryptedText;
                     }
                 }
-                catch (DaldevelCryptoException cryptoException)
+                catch (DaldevelCryptoException)
                 {
                     try
                     {
-                        var unprotectResult = ImportExportHelper.Unprotect(message, Cryptography.Utils.EncodeToBase64String(UnsafeAdvancedEncryptionManager.Masterkey));
+                        var unprotectResult = ImportExportHelper.Unprotect(content, Cryptography.Utils.EncodeToBase64String(UnsafeAdvancedEncryptionManager.Masterkey));
                         if (unprotectResult != null)
                         {
                             var deprecatedDecryptedText = unprotectResult.Data;
                             if (!string.IsNullOrEmpty(deprecatedDecryptedText))
                             {
-                                message = deprecatedDecryptedText;
+                                content = deprecatedDecryptedText;
                             }
                         }
                     }
@@ -986,7 +986,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 Connection[] templates = null;
                 try
                 {
-                    templates = SerializationManager.LoadObjectFromString(message, typeof(Connection[]))
+                    templates = SerializationManager.LoadObjectFromString(content, typeof(Connection[]))
                         as Connection[];
                 }
                 catch (Exception ex)
@@ -1204,7 +1204,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return templates;
             }
 
-            var completeVisibility = new SortableBindingList<Connection>();
+            var visibleTemplates = new SortableBindingList<Connection>();
 
             foreach (var template in templates)
             {
@@ -1217,17 +1217,17 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         if (engine.Context.Role.UserHasRole(permission.Roles, engine.Context.UserInfoID,
                             engine.Context.User.CurrentLoggedUserName))
                         {
-                            completeVisibility.Add(template);
+                            visibleTemplates.Add(template);
                         }
 
                         break;
                     case SecurityRoleOverride.None:
-                        completeVisibility.Add(template);
+                        visibleTemplates.Add(template);
                         break;
                 }
             }
 
-            return completeVisibility;
+            return visibleTemplates;
         }
 
         public static bool HasDefaultTypeTemplate(string defaultTemplateTypeId, string subTemplateId)
@@ -1265,8 +1265,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             EngineCurrencyManager.AssertNotNull(ref engine, true);
 
-            var enterpriseDataSource = engine.DataSource;
-            if (enterpriseDataSource == null)
+            var dataSource = engine.DataSource;
+            if (dataSource == null)
             {
                 return false;
             }
@@ -1279,14 +1279,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return true;
             }
 
-            if (enterpriseDataSource.DataSourceType == DataSourceType.HubFrontend ||
-                enterpriseDataSource.DataSourceType == DataSourceType.HubPersonal ||
-                enterpriseDataSource.DataSourceType == DataSourceType.HubClient)
+            if (dataSource.DataSourceType == DataSourceType.HubFrontend ||
+                dataSource.DataSourceType == DataSourceType.HubPersonal ||
+                dataSource.DataSourceType == DataSourceType.HubClient)
             {
                 return true;
             }
 
-            return enterpriseDataSource.Context?.DataSourceSettings?.AllowLocalTemplates == true;
+            return dataSource.Context?.DataSourceSettings?.AllowLocalTemplates == true;
         }
 
         public static bool IsSharedTemplateSupported(ConnectionEngine engine)
@@ -1920,8 +1920,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var descriptor = FindConnectionTypeDescriptorFromDefaultTypeTemplateID(engine, defaultTemplateTypeId);
             if (descriptor != null)
             {
-                var type = descriptor.ConnectionType;
-                var connection = ConnectionManager.CreateConnectionInstance(engine, type);
+                var connection = ConnectionManager.CreateConnectionInstance(engine, descriptor.ConnectionType);
 
                 connection.ConnectionSubType = descriptor.SubType;
 
@@ -2038,50 +2037,43 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private static ContactTypeDescriptor FindContactTypeDescriptorFromDefaultTypeTemplateID(
             string defaultTemplateTypeId)
         {
-            var descriptor = ContactTypeManager.Descriptors.FirstOrDefault(d => d.TypeID == defaultTemplateTypeId);
-            return descriptor;
+            return ContactTypeManager.Descriptors.FirstOrDefault(d => d.TypeID == defaultTemplateTypeId);
         }
 
         private static CredentialResolverConnectionTypeDescriptor FindCredentialResolverConnectionTypeDescriptorFromDefaultTypeTemplateID(
             string defaultTemplateTypeId)
         {
-            var descriptor = CredentialTypeManager.Descriptors.FirstOrDefault(d => d.TypeID == defaultTemplateTypeId);
-            return descriptor;
+            return CredentialTypeManager.Descriptors.FirstOrDefault(d => d.TypeID == defaultTemplateTypeId);
         }
 
         private static DataEntryConnectionTypeDescriptor FindDataEntryTypeDescriptorFromDefaultTypeTemplateID(
             string defaultTemplateTypeId)
         {
-            var descriptor = DataEntryConnectionTypeManager.Descriptors.FirstOrDefault(d => d.TypeID == defaultTemplateTypeId);
-            return descriptor;
+            return DataEntryConnectionTypeManager.Descriptors.FirstOrDefault(d => d.TypeID == defaultTemplateTypeId);
         }
 
         private static DocumentTypeDescriptor FindDocumentTypeDescriptorFromDefaultTypeTemplateID(
             string defaultTemplateTypeId)
         {
-            var descriptor = DocumentTypeManager.Descriptors.FirstOrDefault(d => d.TypeID == defaultTemplateTypeId);
-            return descriptor;
+            return DocumentTypeManager.Descriptors.FirstOrDefault(d => d.TypeID == defaultTemplateTypeId);
         }
 
         private static GroupConnectionTypeDescriptor FindGroupTypeDescriptorFromDefaultTypeTemplateID(
             string defaultTemplateTypeId)
         {
-            var descriptor = GroupConnectionTypeManager.Descriptors.FirstOrDefault(d => d.TypeID == defaultTemplateTypeId);
-            return descriptor;
+            return GroupConnectionTypeManager.Descriptors.FirstOrDefault(d => d.TypeID == defaultTemplateTypeId);
         }
 
         private static SessionToolConnectionTypeDescriptor FindSessionToolTypeDescriptorFromDefaultTypeTemplateID(
             string defaultTemplateTypeId)
         {
-            var descriptor = SessionToolTypeManager.Descriptors.FirstOrDefault(d => d.TypeID == defaultTemplateTypeId);
-            return descriptor;
+            return SessionToolTypeManager.Descriptors.FirstOrDefault(d => d.TypeID == defaultTemplateTypeId);
         }
 
         private static SyncTypeDescriptor FindSyncTypeDescriptorFromDefaultTypeTemplateID(
             string defaultTemplateTypeId)
         {
-            var descriptor = SyncTypeManager.Descriptors.FirstOrDefault(d => d.TypeID == defaultTemplateTypeId);
-            return descriptor;
+            return SyncTypeManager.Descriptors.FirstOrDefault(d => d.TypeID == defaultTemplateTypeId);
         }
 
         /// <summary>

@@ -82,8 +82,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var db = VariableManager.ExpandVariables(engine, databaseName);
             try
             {
-                var keychain = new OnePasswordManagement.Keychain(db, password);
-                return keychain;
+                return new OnePasswordManagement.Keychain(db, password);
             }
             catch (ArgumentException ex)
             {
@@ -172,7 +171,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
             /// </summary>
             public string LoadString(string name)
             {
-                var identifier = this.identifier;
                 var list = OptionManager.OptionExtension.OnePasswordWebRememberMeList;
 
                 foreach (var line in list)
@@ -192,7 +190,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             public void StoreString(string name, string value)
             {
-                var identifier = this.identifier;
                 var list = OptionManager.OptionExtension.OnePasswordWebRememberMeList;
 
                 // Replaces the matching line in place, or appends one. So lines written only
@@ -261,7 +258,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return new PasswordManagerAccess.Duo.DuoChoice(duo2FAResult.DuoDevice, duo2FAResult.DuoFactor, false);
             }
 
-            public string ProvideDuoPasscode(PasswordManagerAccess.Duo.DuoDevice dvice)
+            public string ProvideDuoPasscode(PasswordManagerAccess.Duo.DuoDevice device)
             {
                 return ProvideTwoFactor(false, PasswordManagerAccessTwoFactorMode.Duo)?.Code;
             }

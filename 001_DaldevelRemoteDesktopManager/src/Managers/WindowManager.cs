@@ -40,13 +40,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
             string[] output = RunXdotool("search", "--name --onlyvisible \"" + title?.Replace("\"", "\\\"") + "\"").Split("\n");
             List<int> windows = new List<int>();
 
-            foreach (string l in output)
+            foreach (string line in output)
             {
                 // A piece that does not parse, such as the empty one after the last newline, is
                 // skipped.
-                if (int.TryParse(l, out int w))
+                if (int.TryParse(line, out int window))
                 {
-                    windows.Add(w);
+                    windows.Add(window);
                 }
             }
 
@@ -75,7 +75,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             // The UTF-16 code unit as four uppercase hex digits, e.g. 'A' becomes U0041.
             string hexValue = String.Format("{0:X4}", (int)c);
-            RunXdotool($"key --clearmodifiers", "U" + hexValue);
+            RunXdotool("key --clearmodifiers", "U" + hexValue);
         }
 
         /// <summary>

@@ -791,15 +791,15 @@ namespace Daldevel.RemoteDesktopManager.Services
                 return false;
             }
 
-            var t = descriptor.TypeValue;
+            var typeValue = descriptor.TypeValue;
 
             // Types absent from the table are never addable.
-            if (SupportManager.SupportedDescriptor.ContainsKey(t))
+            if (SupportManager.SupportedDescriptor.ContainsKey(typeValue))
             {
                 // This compares the member name, so a value named AddOn from any enum type takes
                 // this branch. The branch is only reached if that value is a key in the table, and
                 // the table's action for it is then ignored.
-                if (t.ToString() == "AddOn")
+                if (typeValue.ToString() == "AddOn")
                 {
                     Guid id;
 
@@ -810,7 +810,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
                 // AddEdit (3) & Add (1) = 1 gives true. Edit (2) & Add (1) = 0 gives false, so
                 // EmbeddedTools can be edited but not added.
-                return (SupportManager.SupportedDescriptor[t] & SupportedAction.Add) == SupportedAction.Add;
+                return (SupportManager.SupportedDescriptor[typeValue] & SupportedAction.Add) == SupportedAction.Add;
             }
 
             return false;
@@ -836,13 +836,13 @@ namespace Daldevel.RemoteDesktopManager.Services
                 return false;
             }
 
-            var t = descriptor.TypeValue;
+            var typeValue = descriptor.TypeValue;
 
-            if (SupportManager.SupportedDescriptor.ContainsKey(t))
+            if (SupportManager.SupportedDescriptor.ContainsKey(typeValue))
             {
                 // The add-on rule is the same as in IsAddSupport, so an add-on is either fully
                 // allowed or fully refused.
-                if (t.ToString() == "AddOn")
+                if (typeValue.ToString() == "AddOn")
                 {
                     Guid id;
 
@@ -850,7 +850,7 @@ namespace Daldevel.RemoteDesktopManager.Services
                 }
 
                 // Only None is refused here, so Add, Edit and AddEdit all count as supported.
-                return SupportManager.SupportedDescriptor[t] != SupportedAction.None;
+                return SupportManager.SupportedDescriptor[typeValue] != SupportedAction.None;
             }
 
             return false;

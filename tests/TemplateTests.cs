@@ -214,6 +214,13 @@ namespace Daldevel.RemoteDesktopManager.Tests
 
             Choose(0);
             Assert.Equal(shared.IDString, TemplateManager.SelectHostConnectorTemplate(engine, null, false).TemplateSourceID);
+            // The tick "Use credentials from template" reaches the copy on the path without IDs.
+            Answer<ChoiceDialog>(Gtk.ResponseType.Ok, d =>
+            {
+                d.Choices[0].Active = true;
+                d.ContentArea.Children.OfType<Gtk.CheckButton>().Last().Active = true;
+            });
+            Assert.True(TemplateManager.SelectHostConnectorTemplate(engine, null, false).Template.UseCredentialsFromTemplate);
             // Allowing local templates adds no default-template answer.
             Answer<ChoiceDialog>(Gtk.ResponseType.No);
             Assert.Null(TemplateManager.SelectHostConnectorTemplate(engine, null, true));

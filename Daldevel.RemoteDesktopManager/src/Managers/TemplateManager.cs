@@ -58,6 +58,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 if (connection != null)
                 {
                     SetTemplateSourceID(connection, !keepId);
+                    connection.Template.UseCredentialsFromTemplate = selectTemplate.UseCredentialsFromTemplate;
                 }
 
                 return connection;
